@@ -1,0 +1,74 @@
+using System.Security.Claims;
+using System.Text.Json;
+
+namespace CustomerPortal.Client.Extensions;
+
+public static class JwtParser
+{
+    /// <summary>
+    /// Reads the payload, the second dot-separated segment, without checking the signature. A token
+    /// with no dot throws.
+    /// </summary>
+    public static IEnumerable<Claim> ParseClaimsFromJwt(string jwt)
+    {
+        List<Claim> claims = new List<Claim>();
+        Dictionary<string, object>? keyValuePairs = JsonSerializer.Deserialize<Dictionary<string, object>>
+                        (ParseBase64WithoutPadding(jwt.Split('.')[1]));
+        if (keyValuePairs is null)
+        {
+            return claims;
+        }
+
+        // Roles are taken out first so they are not added again as one raw claim below.
+        ExtractRolesFromJwt(claims, keyValuePairs);
+
+        claims.AddRange(keyValuePairs.Select(kvp => new Claim(kvp.Key, kvp.Value.ToString() ?? string.Empty)));
+
+        return claims;
+    }
+
+    private static void ExtractRolesFromJwt(List<Claim> claims, IDictionary<string, object> keyValuePairs)
+    {
+        _ = keyValuePairs.TryGetValue(ClaimTypes.Role, out object? roles);
+        if (roles is null)
+        {
+            return;
+        }
+
+        // A role array serialises as JSON text, for example ["a","b"], which is stripped of its
+        // brackets and split on commas.
+        string[]? parsedRoles = roles.ToString()?.Trim().TrimStart('[').TrimEnd(']').Split(',');
+
+        // With several roles each element is unquoted. A single role is added as given, so a
+        // one-element array keeps its quotes.
+        if (parsedRoles?.Length > 1)
+        {
+            foreach (string parsedRole in parsedRoles)
+            {
+                claims.Add(new Claim(ClaimTypes.Role, parsedRole.Trim('"')));
+            }
+        }
+        else if (parsedRoles is not null)
+        {
+            claims.Add(new Claim(ClaimTypes.Role, parsedRoles[0]));
+        }
+
+        keyValuePairs.Remove(ClaimTypes.Role);
+    }
+
+    private static byte[] ParseBase64WithoutPadding(string base64)
+    {
+        // Adds the padding that URL-safe token segments leave out. A length of 2 mod 4 needs "=="
+        // and 3 mod 4 needs "=".
+        switch (base64.Length % 4)
+        {
+            case 2:
+                base64 += "==";
+                break;
+            case 3:
+                base64 += "=";
+                break;
+        }
+        return Convert.FromBase64String(base64);
+    }
+}
