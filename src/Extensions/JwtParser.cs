@@ -58,8 +58,9 @@ public static class JwtParser
 
     private static byte[] ParseBase64WithoutPadding(string base64)
     {
-        // Adds the padding that URL-safe token segments leave out. A length of 2 mod 4 needs "=="
-        // and 3 mod 4 needs "=".
+        // Token segments are base64url: "-" and "_" stand for "+" and "/", and the padding is left
+        // out. A length of 2 mod 4 needs "==" and 3 mod 4 needs "=".
+        base64 = base64.Replace('-', '+').Replace('_', '/');
         switch (base64.Length % 4)
         {
             case 2:

@@ -97,13 +97,13 @@ public class CustomAutoComplete<T>: ComponentWithTranslations
         builder.AddAttribute(19, "PopoverClass", "CustomPopOver");
         builder.AddAttribute(20, "onfocusin", EventCallback.Factory.Create<FocusEventArgs>(this, OnFocusIn));
         builder.AddAttribute(21, "onfocusout", EventCallback.Factory.Create<FocusEventArgs>(this, OnFocusOut));
-        builder.AddAttribute(22, "IsOpenChanged", EventCallback.Factory.Create<bool>(this, IsOpenChanged));
+        builder.AddAttribute(22, "OpenChanged", EventCallback.Factory.Create<bool>(this, IsOpenChanged));
         builder.AddAttribute(23, "Style", Styles);
-        builder.AddAttribute(24, "DisableUnderLine", DisableUnderLine);
+        builder.AddAttribute(24, "Underline", !DisableUnderLine);
         builder.AddAttribute(25, "OnClearButtonClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnClearButtonClick));
         builder.AddAttribute(26, "CoerceText", CoerceText);
         builder.AddAttribute(27, "CoerceValue", CoerceValue);
-        builder.AddAttribute(28, "SearchFunc", SearchFunc);
+        builder.AddAttribute(28, "SearchFunc", new Func<string, CancellationToken, Task<IEnumerable<T>>>((text, _) => SearchFunc(text)));
         builder.AddAttribute(29, "Disabled", Disabled);
         builder.AddAttribute(30, "Text", Text);
         builder.AddAttribute(31, "Clearable", Clearable);

@@ -19,7 +19,7 @@ public class AlertDialog : ComponentWithTranslations
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<MudBlazor.MudDialog>(0);
-        builder.AddAttribute(1, "DisableSidePadding", true);
+        builder.AddAttribute(1, "Gutters", false);
         builder.AddAttribute(2, "Class", "pa-0 ma-0 DialogContent");
         // An empty title fragment keeps the title slot present but renders nothing in it.
         builder.AddAttribute(3, "TitleContent", (RenderFragment)(_ => { }));

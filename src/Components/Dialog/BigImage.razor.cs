@@ -1,6 +1,5 @@
 using CustomerPortal.Application.Shared.Dto.Attatchment;
 using CustomerPortal.Application.Shared.Enum;
-using CustomerPortal.Application.Shared.Jira;
 using CustomerPortal.Client.Components.Custom;
 using CustomerPortal.Client.Extensions;
 using CustomerPortal.Client.Models;
@@ -56,7 +55,7 @@ public class BigImage : ComponentWithTranslations
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<MudBlazor.MudDialog>(0);
-        builder.AddAttribute(1, "ClassContent", "h-full");
+        builder.AddAttribute(1, "ContentClass", "h-full");
         // A backdrop click closes through OnCancel, so it returns the list the same way as the
         // close button.
         builder.AddAttribute(2, "OnBackdropClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnCancel));
@@ -81,7 +80,7 @@ public class BigImage : ComponentWithTranslations
             content.AddAttribute(15, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, _ => DeleteAttachment(Id)));
             content.AddAttribute(16, "Size", Size.Small);
             content.AddAttribute(17, "Class", "rounded-circle pa-2");
-            content.AddAttribute(18, "DisableElevation", true);
+            content.AddAttribute(18, "DropShadow", false);
             content.AddAttribute(19, "Icon", TrashIcon);
             content.CloseComponent();
             content.AddMarkupContent(20, "\n                         ");
@@ -90,7 +89,7 @@ public class BigImage : ComponentWithTranslations
             content.AddAttribute(22, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, _ => DownloadAttachment(Id)));
             content.AddAttribute(23, "Color", Color.Default);
             content.AddAttribute(24, "Size", Size.Small);
-            content.AddAttribute(25, "DisableElevation", true);
+            content.AddAttribute(25, "DropShadow", false);
             content.AddAttribute(26, "Class", "rounded-circle pa-2");
             content.AddAttribute(27, "Icon", DownloadIcon);
             content.CloseComponent();

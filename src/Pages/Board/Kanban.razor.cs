@@ -115,7 +115,7 @@ public partial class Kanban : ComponentWithTranslations
                 {
                     FullWidth = true,
                     MaxWidth = MaxWidth.Large,
-                    DisableBackdropClick = false,
+                    BackdropClick = true,
                     CloseOnEscapeKey = false,
                 };
 
@@ -146,7 +146,7 @@ public partial class Kanban : ComponentWithTranslations
                     ResponseResult<IssuesDto>? response = await Backend.TransitionTo(issueKey, transitionDto.TransitionId);
                     if (response?.ReturnState == true)
                     {
-                        Issues = await Backend.GetIssuesForProject(response.Result.Project.Key).ConfigureAwait(false);
+                        Issues = await Backend.GetIssuesForProject(response.Result.Project.Key, Array.Empty<string>()).ConfigureAwait(false);
                     }
                 }
             }
@@ -332,7 +332,7 @@ public partial class Kanban : ComponentWithTranslations
         // made to ignore backdrop clicks.
         options.MaxWidth = MaxWidth.Large;
         options.FullWidth = true;
-        options.DisableBackdropClick = true;
+        options.BackdropClick = false;
 
         _ = await Dialog.ShowAsync<TargetedIssue>("", parameters, options);
     }

@@ -8,8 +8,6 @@ using CustomerPortal.Application.Shared.Dto.Paged;
 using CustomerPortal.Application.Shared.Dto.Project;
 using CustomerPortal.Application.Shared.Dto.Roles;
 using CustomerPortal.Application.Shared.Dto.Token;
-using CustomerPortal.Application.Shared.Entities;
-using CustomerPortal.Application.Shared.Jira;
 using CustomerPortal.Application.Shared.Result;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.WebUtilities;

@@ -142,7 +142,7 @@ public partial class AppBar : ComponentWithTranslations
 
     private void ClearProject()
     {
-        SearchProjectRef?.Ref?.Clear();
+        SearchProjectRef?.Ref?.ClearAsync();
         SearchProjectRef?.Ref?.FocusAsync();
     }
 }

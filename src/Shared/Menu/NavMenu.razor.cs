@@ -1,9 +1,5 @@
-using CustomerPortal.Client.Store.State.Actions;
 using CustomerPortal.Client.Store.State;
-using CustomerPortal.Application.Shared.Dto.Supplier;
 using CustomerPortal.Application.Shared.Dto.Project;
-using CustomerPortal.Application.Shared.Dto.Customer;
-using CustomerPortal.Client.Dialogs;
 using CustomerPortal.Client.Pages.Authentication;
 using MudBlazor;
 using Microsoft.AspNetCore.Authorization;

@@ -302,7 +302,7 @@ namespace CustomerPortal.Client.Components.Board.Imagecard
             // The dialog strings are translation keys, not display text.
             var modal = await Dialog.ConfirmAsync(new AlertDialogModel
             {
-                Type = DialogTypes.WARNING,
+                Type = DialogTypes.Warning,
                 Title = "DIALOG.REMOVE_ATTACHMENT_TITLE",
                 Body = "DIALOG.REMOVE_ATTACHMENT_BODY",
                 Confirm = "GENERAL.REMOVE"

@@ -11,7 +11,6 @@ using CustomerPortal.Client.Components.Shared;
 using CustomerPortal.Client.Extensions;
 using CustomerPortal.Client.Models;
 using CustomerPortal.Client.Service.Backend;
-using CustomerPortal.Client.Service.Navigation;
 using CustomerPortal.Client.Shared;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;

@@ -14,7 +14,7 @@ namespace CustomerPortal.Client.Components.Dialog.Company;
 
 public partial class InviteUser : ComponentWithTranslations
 {
-    private MudChip _selected;
+    private string? _selected;
 
     [CascadingParameter]
     private MudDialogInstance MudDialog { get; set; }
@@ -60,9 +60,9 @@ public partial class InviteUser : ComponentWithTranslations
             // failed check still closes the dialog with the model.
             if (check?.ReturnState != true)
             {
-                // The role is the selected chip's Text, i.e. its rendered translated label, not
-                // its Value; with no chip selected it falls back to "Customer".
-                RegisterModel.Role = _selected?.Text ?? "Customer";
+                // The role is the selected chip's Value, a role name; with no chip selected it
+                // falls back to "Customer".
+                RegisterModel.Role = _selected ?? "Customer";
                 
                 MudDialog?.Close(DialogResult.Ok(RegisterModel));
                 return;

@@ -190,7 +190,7 @@ namespace CustomerPortal.Client.Pages.Admin.Company {
         /// SkipCount receives the table's page index and TakeCount is fixed at 50. TotalItems is
         /// the size of the page just returned, so a search yielding 50 rows reports 50 in total.
         /// </summary>
-        private async Task<TableData<CompanyDto>> FetchCompanies(TableState arg) {
+        private async Task<TableData<CompanyDto>> FetchCompanies(TableState arg, CancellationToken token) {
             SearchDto paged = new()
             { 
                 Search = _searchString,

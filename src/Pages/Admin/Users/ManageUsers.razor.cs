@@ -95,7 +95,7 @@ public class ManageUsers : ComponentWithTranslations
         builder.AddAttribute(27, "Elevation", 0);
         builder.AddAttribute(28, "ReadOnly", true);
         builder.AddAttribute(29, "Virtualize", true);
-        builder.AddAttribute(30, "ServerData", new Func<TableState, Task<TableData<UserDTO>>>(FetchUsers));
+        builder.AddAttribute(30, "ServerData", new Func<TableState, CancellationToken, Task<TableData<UserDTO>>>(FetchUsers));
         // Five col entries set widths for the avatar, name, company and role columns; the name
         // column takes the 300px width.
         builder.AddAttribute(31, "ColGroup", (RenderFragment)(cols =>
@@ -197,7 +197,7 @@ public class ManageUsers : ComponentWithTranslations
         builder.CloseComponent();
     }
 
-    private async Task<TableData<UserDTO>> FetchUsers(TableState arg)
+    private async Task<TableData<UserDTO>> FetchUsers(TableState arg, CancellationToken token)
     {
         // Every load asks for at most 50 users and ignores the paging and sort in the table state,
         // so each reload gets the same first slice for the current search text.

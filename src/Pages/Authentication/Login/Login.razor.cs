@@ -136,8 +136,8 @@ namespace CustomerPortal.Client.Pages.Authentication.Login
             builder.OpenComponent<MudCheckBox<bool>>(59);
             builder.AddAttribute(60, "Dense", true);
             builder.AddAttribute(61, "Color", Color.Primary);
-            builder.AddAttribute(62, "Checked", _login.RememberMe);
-            builder.AddAttribute(63, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => { _login.RememberMe = value; }));
+            builder.AddAttribute(62, "Value", _login.RememberMe);
+            builder.AddAttribute(63, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => { _login.RememberMe = value; }));
             builder.AddAttribute(64, "ChildContent", new RenderFragment(label =>
             {
                 label.OpenComponent<MudText>(65);
