@@ -64,9 +64,10 @@ namespace CustomerPortal.Client.Store.Features.Project
                 return;
             }
 
-            await _localStorage.SetItemAsync(ProjectKey, action.Project.Key);
+            // The statuses come first: the board groups the issues by them when the issues arrive.
             dispatcher.Dispatch(new SetStatusesAction(await _backend.ProjectStatuses(action.Project.Id ?? "")));
             dispatcher.Dispatch(new SetVersionsAction(await _backend.GetProjectVersions(action.Project.Key ?? "")));
+            await _localStorage.SetItemAsync(ProjectKey, action.Project.Key);
         }
     }
 }
