@@ -22,7 +22,7 @@ namespace CustomerPortal.Client.Pages.Authentication.Login
 
         [Inject] private NavigationManager NavigationManager { get; set; }
         [Inject] private IBackendService Service { get; set; }
-        [Inject] private IKeyInterceptorFactory KeyInterceptor { get; set; }
+        [Inject] private IKeyInterceptorService KeyInterceptor { get; set; }
         private readonly LoginModelDTO _login = new();
 
         private CustomTextField<string> EmailRef { get; set; }
@@ -30,7 +30,6 @@ namespace CustomerPortal.Client.Pages.Authentication.Login
         public string EmailValidationMessage { get; set; } = "Ange e-postadress för att fortsätta.";
         private MudForm FormRef { get; set; }
 
-        private IKeyInterceptor _keyInterceptor;
         private bool Loading { get; set; }
         private (string, bool) Error { get; set; }
 
@@ -206,17 +205,15 @@ namespace CustomerPortal.Client.Pages.Authentication.Login
         {
             if (firstRender)
             {
-                _keyInterceptor = KeyInterceptor.Create();
                 // "key+none" cancels the browser's default Enter only when no modifier key is
                 // held.
-                await _keyInterceptor.Connect("form", new KeyInterceptorOptions()
+                await KeyInterceptor.SubscribeAsync("form", new KeyInterceptorOptions()
                 {
                     TargetClass = "pw",
                     Keys = {
                         new KeyOptions { Key="Enter", PreventDown = "key+none", SubscribeDown = true }
                     }
-                });
-                _keyInterceptor.KeyDown += KeyDown;
+                }, KeyDown);
             }
             await base.OnAfterRenderAsync(firstRender);
         }

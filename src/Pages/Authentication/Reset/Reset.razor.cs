@@ -19,9 +19,8 @@ namespace CustomerPortal.Client.Pages.Authentication.Reset;
 public class Reset : ComponentWithTranslations
 {
     [Inject] private ISnackbar Snackbar { get; set; } = null!;
-    [Inject] private IKeyInterceptorFactory KeyInterceptor { get; set; } = null!;
+    [Inject] private IKeyInterceptorService KeyInterceptor { get; set; } = null!;
     [Inject] private IBackendService Service { get; set; } = null!;
-    private IKeyInterceptor? _keyInterceptor;
 
     /// <summary>
     /// Bound two-way to the e-mail field through Value/ValueChanged and sent as-is to the backend.
@@ -192,23 +191,18 @@ public class Reset : ComponentWithTranslations
     {
         if (firstRender)
         {
-            _keyInterceptor = KeyInterceptor.Create();
             // "form" is the id given to the MudForm, so the interceptor can only attach after the
             // first render has put that element in the DOM. Enter's keydown default is suppressed
             // only when no modifier is held ("key+none"), and the subscription raises KeyDown for
             // it.
-            await _keyInterceptor.Connect("form", new KeyInterceptorOptions()
+            await KeyInterceptor.SubscribeAsync("form", new KeyInterceptorOptions()
             {
                 TargetClass = "pw",
                 Keys =
                 {
                     new KeyOptions() { Key = "Enter", PreventDown = "key+none", SubscribeDown = true },
                 }
-            });
-            
-            // The handler is attached only once, on the first render; later renders reuse the same
-            // interceptor.
-            _keyInterceptor.KeyDown += KeyDown;
+            }, KeyDown);
         }
 
         await base.OnAfterRenderAsync(firstRender);

@@ -27,11 +27,10 @@ namespace CustomerPortal.Client.Pages.Authentication.ResetPassword;
         /// </summary>
         private const string ErrorAdornmentIcon = "<svg xmlns=\"http://www.w3.org/2000/svg\" viewBox=\"0 0 18 19\"><g id=\"Group_384\" data-name=\"Group 384\" transform=\"translate(-1618 -591)\"><g id=\"Ellipse_176\" data-name=\"Ellipse 176\" transform=\"translate(1618 591)\" fill=\"#fff\" stroke=\"#b71518\" stroke-width=\"1.5\"><circle cx=\"9\" cy=\"9\" r=\"9\" stroke=\"none\"/><circle cx=\"9\" cy=\"9\" r=\"8.25\" fill=\"none\"/></g><text id=\"_\" data-name=\"!\" transform=\"translate(1618 591)\" fill=\"#b71518\" font-size=\"13\" font-family=\"Poppins-Bold, Poppins\" font-weight=\"700\"><tspan x=\"6\" y=\"14\">!</tspan></text></g></svg>";
 
-        [Inject] private IKeyInterceptorFactory KeyInterceptor { get; set; }
+        [Inject] private IKeyInterceptorService KeyInterceptor { get; set; }
         [Inject] private IJSInProcessRuntime Js { get; set; }
         [Inject] private NavigationManager NavigationManager { get; set; }
         [Inject] private IBackendService Service { get; set; }
-        private IKeyInterceptor _keyInterceptor;
         private MudForm FormRef { get; set; }
         private CustomTextField<string> PwField1 { get; set; }
         private CustomTextField<string> ConfirmPasswordRef { get; set; }
@@ -268,16 +267,14 @@ namespace CustomerPortal.Client.Pages.Authentication.ResetPassword;
             // only after the first render and only once.
             if (firstRender)
             {
-                _keyInterceptor = KeyInterceptor.Create();
                 // Only Enter on elements with class "pw" (the confirm field) is intercepted.
                 // "key+none" prevents the browser default only when no modifier is held.
-                await _keyInterceptor.Connect("form", new KeyInterceptorOptions()
+                await KeyInterceptor.SubscribeAsync("form", new KeyInterceptorOptions()
                 {
                     TargetClass = "pw",
                     Keys = { new KeyOptions { Key="Enter", PreventDown = "key+none" , SubscribeDown = true} }
-                });
+                }, KeyDown);
                 // Enter in the confirm field submits the form the same way as the button.
-                _keyInterceptor.KeyDown += KeyDown;
              
             }
             await base.OnAfterRenderAsync(firstRender);
