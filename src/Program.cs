@@ -15,22 +15,36 @@ using Toolbelt.Blazor.HttpClientInterceptor;
 var builder = WebAssemblyHostBuilder.CreateDefault(args);
 builder.RootComponents.Add<App>("#app");
 builder.RootComponents.Add<HeadOutlet>("head::after");
-
-builder.Services.AddMudServices();
-builder.Services.AddFluxor(options => options.ScanAssemblies(typeof(Program).Assembly));
-builder.Services.AddBlazoredLocalStorage();
-// One client on the host's address; the interceptor lets HttpInterceptorService renew tokens.
-builder.Services.AddScoped(_ => new InterceptingHandler(new HttpClientHandler()));
-builder.Services.AddScoped(sp => new HttpClient(sp.GetRequiredService<InterceptingHandler>()) { BaseAddress = new Uri(builder.HostEnvironment.BaseAddress) });
-builder.Services.AddScoped<AuthenticationStateProvider, ApiAuthenticationStateProvider>();
-builder.Services.AddScoped<IBackendService, BackendService>();
-builder.Services.AddScoped<ILanguageLoader, LanguageLoader>();
-builder.Services.AddScoped<TranslationService>();
-builder.Services.AddScoped<ITranslationProvider>(sp => sp.GetRequiredService<TranslationService>());
-builder.Services.AddScoped<ITranslationService>(sp => sp.GetRequiredService<TranslationService>());
-builder.Services.AddScoped<RefreshTokenService>();
-builder.Services.AddScoped<HttpInterceptorService>();
-builder.Services.AddScoped(sp => (IJSInProcessRuntime)sp.GetRequiredService<IJSRuntime>());
-builder.Services.AddAuthorizationCore();
+builder.Services.AddPortalClient(new Uri(builder.HostEnvironment.BaseAddress), new HttpClientHandler());
 
 await builder.Build().RunAsync();
+
+namespace CustomerPortal.Client
+{
+    public static class PortalClientServices
+    {
+        /// <summary>
+        /// The client's services: one HttpClient on the server's address, whose requests pass the
+        /// interceptor that HttpInterceptorService uses to renew tokens, then the given handler.
+        /// </summary>
+        public static IServiceCollection AddPortalClient(this IServiceCollection services, Uri baseAddress, HttpMessageHandler handler)
+        {
+            services.AddMudServices();
+            services.AddFluxor(options => options.ScanAssemblies(typeof(PortalClientServices).Assembly));
+            services.AddBlazoredLocalStorage();
+            services.AddScoped(_ => new InterceptingHandler(handler));
+            services.AddScoped(sp => new HttpClient(sp.GetRequiredService<InterceptingHandler>()) { BaseAddress = baseAddress });
+            services.AddScoped<AuthenticationStateProvider, ApiAuthenticationStateProvider>();
+            services.AddScoped<IBackendService, BackendService>();
+            services.AddScoped<ILanguageLoader, LanguageLoader>();
+            services.AddScoped<TranslationService>();
+            services.AddScoped<ITranslationProvider>(sp => sp.GetRequiredService<TranslationService>());
+            services.AddScoped<ITranslationService>(sp => sp.GetRequiredService<TranslationService>());
+            services.AddScoped<RefreshTokenService>();
+            services.AddScoped<HttpInterceptorService>();
+            services.AddScoped(sp => (IJSInProcessRuntime)sp.GetRequiredService<IJSRuntime>());
+            services.AddAuthorizationCore();
+            return services;
+        }
+    }
+}
