@@ -8,7 +8,9 @@ using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using MudBlazor;
 using PortalServer;
 
@@ -36,7 +38,11 @@ public sealed class Portal : IDisposable
         {
             Http.On($"GET {Path.GetRelativePath(Path.Combine(Root, "src/wwwroot"), file)}", File.ReadAllText(file));
         }
+        // The program's own authorization, not bUnit's placeholders.
+        Ctx.Services.RemoveAll<IAuthorizationService>();
+        Ctx.Services.RemoveAll<IAuthorizationPolicyProvider>();
         Ctx.Services.AddPortalClient(new Uri("http://localhost/"), Http);
+        Ctx.Services.AddSupplyValueFromQueryProvider();
         Ctx.Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddJsonFile(Path.Combine(Root, "src/wwwroot/appsettings.json")).Build());
     }
 
