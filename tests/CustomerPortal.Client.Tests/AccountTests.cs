@@ -93,10 +93,11 @@ public class AccountTests
     }
 
     [Fact]
-    public void Invitation_link_sets_a_password_by_the_rules_and_signs_in_once()
+    public async Task Invitation_link_sets_a_password_by_the_rules_and_signs_in_once()
     {
         using var portal = new Portal();
         portal.Navigation.NavigateTo("/ResetPassword?code=invite-ivar&type=Invite&email=invited%40kund.test");
+        await Wait.Until(() => portal.Navigation.Uri.Contains("code="));
         var cut = portal.Render<ResetPassword>();
         cut.WaitForAssertion(() => Assert.Contains("Skapa lösenord", cut.Markup), Patience);
         Assert.Contains("invited@kund.test", cut.Markup);
@@ -115,7 +116,7 @@ public class AccountTests
         cut.Find("#submit_button").Click();
         cut.WaitForAssertion(() => Assert.EndsWith("/Kanban", portal.Navigation.Uri), Patience);
 
-        var again = portal.Backend.RegisterUser(new() { Code = "invite-ivar", Type = "Invite", Email = "invited@kund.test", Password = "X", ConfirmPassword = "X" }).Result;
+        var again = await portal.Backend.RegisterUser(new() { Code = "invite-ivar", Type = "Invite", Email = "invited@kund.test", Password = "X", ConfirmPassword = "X" });
         Assert.Null(again);
     }
 
@@ -134,6 +135,6 @@ public class AccountTests
 
         portal.Storage["refreshToken"] = "\"unknown\"";
         await portal.Backend.GetProjects();
-        Assert.EndsWith("/Login", portal.Navigation.Uri);
+        await Wait.Until(() => portal.Navigation.Uri.EndsWith("/Login"));
     }
 }

@@ -17,7 +17,7 @@ public class BoardTests
 {
     private static readonly TimeSpan Patience = TimeSpan.FromSeconds(10);
 
-    private static string Cards(IRenderedComponent<Bunit.Rendering.ContainerFragment> cut) => string.Join("|", cut.FindAll(".card").Select(c => c.TextContent));
+    internal static string Cards(IRenderedComponent<Bunit.Rendering.ContainerFragment> cut) => string.Join("|", cut.FindAll(".card").Select(c => c.TextContent));
 
     private static List<string> Groups(IRenderedComponent<Bunit.Rendering.ContainerFragment> cut) =>
         cut.FindAll(".Custom-ExpansionPanel .name p").Select(p => string.Join(' ', p.TextContent.Split(' ', StringSplitOptions.RemoveEmptyEntries))).ToList();
@@ -27,7 +27,7 @@ public class BoardTests
     /// <summary>
     /// Signs in and renders the board the way the app bar leaves it after choosing KUND.
     /// </summary>
-    private static async Task<(Portal, IRenderedComponent<Bunit.Rendering.ContainerFragment>)> Board(string email = "user@kund.test", string password = "User123!")
+    internal static async Task<(Portal, IRenderedComponent<Bunit.Rendering.ContainerFragment>)> Board(string email = "user@kund.test", string password = "User123!")
     {
         var portal = new Portal();
         await portal.SignIn(email, password);
@@ -120,7 +120,7 @@ public class BoardTests
         Assert.Equal("Exportera ärenden", hits.Single().Summary);
 
         await bar.InvokeAsync(() => search.Instance.ValueChanged.InvokeAsync(hits[0]));
-        Assert.EndsWith("/Kanban?selectedIssue=KUND-4", portal.Navigation.Uri);
+        cut.WaitForAssertion(() => Assert.EndsWith("/Kanban?selectedIssue=KUND-4", portal.Navigation.Uri), Patience);
         cut.WaitForAssertion(() => Assert.Equal("KUND-4", cut.FindComponent<TargetedIssue>().Instance.Issue?.Key), Patience);
     }
 

@@ -40,7 +40,8 @@ public class AlertDialog : ComponentWithTranslations
             switch (DialogModel.Type)
             {
                 // Each branch owns its own sequence range (Success 8–25, Error 26–43, Information
-                // 44–68); a new branch or helper call must use numbers outside these ranges.
+                // and Warning 44–68); a new branch or helper call must use numbers outside these
+                // ranges.
                 case DialogTypes.Success:
                     RenderIcon<Svg.Success>(builder, 8);
                     RenderBody(builder, 11);
@@ -54,6 +55,7 @@ public class AlertDialog : ComponentWithTranslations
                     RenderButton(builder, 36, DialogModel.Confirm, "display:none;", true, "mt-10 errorButton", Variant.Filled, Color.Default);
                     break;
                 case DialogTypes.Information:
+                case DialogTypes.Warning:
                     RenderIcon<Svg.Information>(builder, 44);
                     RenderBody(builder, 47);
                     if (!string.IsNullOrEmpty(DialogModel.Confirm))
@@ -68,8 +70,8 @@ public class AlertDialog : ComponentWithTranslations
                     }
                     break;
                 default:
-                    // An unrecognised type throws during rendering rather than showing an empty
-                    // dialog.
+                    // A type with no case here throws during rendering rather than showing an
+                    // empty dialog.
                     throw new ArgumentOutOfRangeException();
             }
         }

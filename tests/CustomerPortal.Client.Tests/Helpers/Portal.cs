@@ -43,6 +43,7 @@ public sealed class Portal : IDisposable
         Ctx.Services.RemoveAll<IAuthorizationPolicyProvider>();
         Ctx.Services.AddPortalClient(new Uri("http://localhost/"), Http);
         Ctx.Services.AddSupplyValueFromQueryProvider();
+        Ctx.Services.AddSingleton<NavigationManager>(new BrowserNavigation(Ctx));
         Ctx.Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddJsonFile(Path.Combine(Root, "src/wwwroot/appsettings.json")).Build());
     }
 

@@ -1,0 +1,113 @@
+using Bunit;
+using CustomerPortal.Application.Shared.Dto.Account;
+using CustomerPortal.Application.Shared.Enum;
+using CustomerPortal.Client.Components.Dialog;
+using CustomerPortal.Client.Components.Dialog.Issue;
+using CustomerPortal.Client.Extensions;
+using CustomerPortal.Client.Models;
+using CustomerPortal.Client.Tests.Helpers;
+using Microsoft.AspNetCore.Components.Forms;
+using MudBlazor;
+using static CustomerPortal.Client.Tests.BoardTests;
+
+namespace CustomerPortal.Client.Tests;
+
+public class IssueTests
+{
+    private static readonly TimeSpan Patience = TimeSpan.FromSeconds(10);
+
+    /// <summary>
+    /// Opens an issue from its card as a user clicks it, and waits for its details.
+    /// </summary>
+    private static async Task<(Portal, IRenderedComponent<Bunit.Rendering.ContainerFragment>, IRenderedComponent<TargetedIssue>)> Open(string key, string email = "user@kund.test", string password = "User123!")
+    {
+        var (portal, cut) = await Board(email, password);
+        cut.FindAll(".card").First(c => c.TextContent.Contains(key)).Click();
+        var issue = cut.WaitForComponent<TargetedIssue>(Patience);
+        cut.WaitForAssertion(() => Assert.Equal(key, issue.Instance.Issue?.Key), Patience);
+        return (portal, cut, issue);
+    }
+
+    [Fact]
+    public async Task Details_show_the_issue_copy_its_key_and_close_back_to_the_board()
+    {
+        var (portal, cut, issue) = await Open("KUND-2");
+        using var _ = portal;
+        var details = cut.Find("#issue-details").TextContent;
+        foreach (var text in new[] { "Redo för test", "Bug", "High", "Skapad", "2d" })
+        {
+            Assert.Contains(text, details);
+        }
+        Assert.Equal(new[] { "Ulla Användare", "Adam Admin" }, cut.FindAll("#issue-details input").Select(i => i.GetAttribute("value")));
+        Assert.Contains("Sidan blir tom efter fel lösenord.", cut.Find("#issue-description").TextContent);
+
+        cut.Find(".titleLink").Click();
+        Assert.Contains(portal.Ctx.JSInterop.Invocations, i => i.Identifier == "extensions.CopyToClipboard");
+        cut.FindAll(".dialog-close").Last().Click();
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindComponents<TargetedIssue>()), Patience);
+        cut.WaitForAssertion(() => Assert.EndsWith("/Kanban", portal.Navigation.Uri), Patience);
+    }
+
+    [Fact]
+    public async Task Another_companys_issue_shows_the_no_permission_view()
+    {
+        var portal = new Portal();
+        using var _ = portal;
+        await portal.SignIn("other@annat.test", "Other123!");
+        portal.Navigation.NavigateTo("/Kanban?selectedIssue=KUND-2");
+        await Wait.Until(() => portal.Navigation.Uri.Contains("selectedIssue"));
+        var cut = portal.Render<CustomerPortal.Client.Pages.Board.Kanban>();
+        cut.WaitForAssertion(() => Assert.Contains("Det verkar inte som att du har behörighet", cut.Markup), Patience);
+        Assert.Null(cut.FindComponent<TargetedIssue>().Instance.Issue);
+    }
+
+    [Fact]
+    public async Task Status_button_moves_the_card_at_once_and_on_the_server()
+    {
+        var (portal, cut, _) = await Open("KUND-2");
+        using var __ = portal;
+        cut.Find(".d-flex > .status-button-ok").Click();
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindComponents<TargetedIssue>()), Patience);
+        cut.WaitForAssertion(() =>
+        {
+            var column = cut.FindAll(".board").First(b => b.TextContent.Contains("KUND-2"));
+            Assert.Equal(2, column.ParentElement!.Children.ToList().IndexOf(column));
+        }, Patience);
+        Assert.Equal("10400", (await portal.Backend.GetIssue("KUND-2"))!.Status!.Id);
+    }
+
+    [Fact]
+    public async Task Description_is_edited_in_the_editor_and_saved_on_the_server()
+    {
+        var (portal, cut, _) = await Open("KUND-2");
+        using var __ = portal;
+        portal.Ctx.JSInterop.Setup<string>("tinyEditor.getContent", i => (string)i.Arguments[0]! == "tinyEditorDescription").SetResult("<p>Ny beskrivning</p>");
+        cut.Find("#issue-description .hover-input").Click();
+        cut.WaitForAssertion(() => cut.Find("#tinyEditorDescription"), Patience);
+        cut.FindAll("#issue-description .customButton").First(b => b.TextContent == "Spara").Click();
+        cut.WaitForAssertion(() => Assert.Contains("Ny beskrivning", cut.Find("#issue-description .hover-input").TextContent), Patience);
+        Assert.Equal("<p>Ny beskrivning</p>", (await portal.Backend.GetIssue("KUND-2"))!.DescriptionAsHtml);
+    }
+
+    [Fact]
+    public async Task Comments_are_added_and_removed_by_their_author_only()
+    {
+        var (portal, cut, issue) = await Open("KUND-2");
+        using var __ = portal;
+        Assert.Single(cut.FindAll(".commentMenu"));
+        portal.Ctx.JSInterop.Setup<string>("tinyEditor.getContent", i => (string)i.Arguments[0]! == "tinyEditorComment").SetResult("<p>Tack!</p>");
+        cut.Find("#issue-description input[placeholder='Skriv en kommentar...']").ParentElement!.ParentElement!.ParentElement!.ParentElement!.Click();
+        cut.WaitForAssertion(() => cut.Find("#tinyEditorComment"), Patience);
+        cut.FindAll("#issue-description .customButton").First(b => b.TextContent == "Spara").Click();
+        cut.WaitForAssertion(() => Assert.Equal(3, issue.Instance.Issue!.Comments!.Count), Patience);
+        Assert.Equal(3, (await portal.Backend.GetIssueComments("KUND-2"))!.Count());
+
+        cut.Find(".commentMenu button").Click();
+        cut.WaitForAssertion(() => cut.FindAll(".mud-popover-open .mud-list-item").Single(i => i.TextContent.Contains("Ta bort")).Click(), Patience);
+        cut.WaitForAssertion(() => Assert.Contains("Vill du ta bort kommentaren?", cut.Markup), Patience);
+        cut.FindAll(".alert .customButton")[0].Click();
+        cut.WaitForAssertion(() => Assert.Equal(2, issue.Instance.Issue!.Comments!.Count), Patience);
+        Assert.Equal(2, (await portal.Backend.GetIssueComments("KUND-2"))!.Count());
+        Assert.DoesNotContain("Tack!", cut.Find("#issue-description").TextContent);
+    }
+}
