@@ -110,4 +110,78 @@ public class IssueTests
         Assert.Equal(2, (await portal.Backend.GetIssueComments("KUND-2"))!.Count());
         Assert.DoesNotContain("Tack!", cut.Find("#issue-description").TextContent);
     }
+
+    [Fact]
+    public async Task Attachments_upload_show_more_open_in_the_carousel_download_and_delete()
+    {
+        var (portal, cut, issue) = await Open("KUND-2");
+        using var __ = portal;
+        cut.WaitForAssertion(() => Assert.Equal(3, cut.FindAll(".img-card").Count), Patience);
+        cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("a", "a.txt"), InputFileContent.CreateFromText("b", "b.txt"));
+        cut.WaitForAssertion(() => Assert.Equal(5, (portal.Backend.GetIssueAttachments("KUND-2").Result ?? []).Count()), Patience);
+        cut.WaitForAssertion(() => Assert.Equal(4, cut.FindAll(".img-card").Count), Patience);
+        cut.Find(".ToggleButton").Click();
+        cut.WaitForAssertion(() => Assert.Equal(5, cut.FindAll(".img-card").Count), Patience);
+        Assert.Contains("Visa mindre", cut.Find(".ToggleButton").TextContent);
+
+        var pdf = issue.Instance.Issue!.Attachments!.First(a => a.FileName == "specifikation.pdf");
+        cut.FindAll(".img-card").First(c => c.TextContent.Contains("specifikation.pdf")).Click();
+        var carousel = cut.WaitForComponent<BigImage>(Patience);
+        cut.WaitForAssertion(() => Assert.Equal("specifikation.pdf", carousel.Instance.Name), Patience);
+        carousel.FindAll(".mud-icon-button")[1].Click();
+        cut.WaitForAssertion(() => Assert.Contains(portal.Ctx.JSInterop.Invocations, i => i.Identifier == "extensions.downloadFile" && (string?)i.Arguments[1] == "specifikation.pdf"), Patience);
+        carousel.FindAll(".mud-icon-button")[0].Click();
+        cut.WaitForAssertion(() => cut.FindAll(".alert .customButton")[0].Click(), Patience);
+        cut.WaitForAssertion(() => Assert.DoesNotContain(portal.Backend.GetIssueAttachments("KUND-2").Result!, a => a.Id == pdf.Id), Patience);
+
+        var zip = cut.FindAll(".img-card").First(c => c.TextContent.Contains("loggar.zip"));
+        zip.QuerySelectorAll(".action-container button")[0].Click();
+        cut.WaitForAssertion(() => cut.FindAll(".alert .customButton")[0].Click(), Patience);
+        cut.WaitForAssertion(() => Assert.DoesNotContain("loggar.zip", cut.Find("#issue-description").TextContent), Patience);
+        Assert.Equal(3, (await portal.Backend.GetIssueAttachments("KUND-2"))!.Count());
+    }
+
+    [Fact]
+    public async Task Assignee_and_reporter_are_picked_from_a_user_search_and_saved()
+    {
+        var (portal, cut, _) = await Open("KUND-2");
+        using var __ = portal;
+        var fields = cut.FindComponents<MudAutocomplete<UserDTO>>();
+        var found = (await fields[0].Instance.SearchFunc!("adam", CancellationToken.None)).ToList();
+        Assert.Equal(new[] { "Adam" }, found.Select(u => u.FirstName));
+        await cut.InvokeAsync(() => fields[0].Instance.ValueChanged.InvokeAsync(found[0]));
+        var ulla = (await fields[1].Instance.SearchFunc!("ulla", CancellationToken.None)).Single();
+        await cut.InvokeAsync(() => fields[1].Instance.ValueChanged.InvokeAsync(ulla));
+
+        cut.WaitForAssertion(() => Assert.Equal(new[] { "Adam Admin", "Ulla Användare" }, cut.FindAll("#issue-details input").Select(i => i.GetAttribute("value"))), Patience);
+        var saved = (await portal.Backend.GetIssue("KUND-2"))!;
+        Assert.Equal(("Adam", "Ulla"), (saved.Assignee?.FirstName, saved.Reporter?.FirstName));
+    }
+
+    [Fact]
+    public async Task Confirm_dialog_renders_each_type_and_gives_confirm_cancel_or_closed()
+    {
+        using var portal = new Portal(withServer: false);
+        var cut = portal.Render<MudText>();
+        var dialogs = portal.Get<IDialogService>();
+        Task<DialogResult> Ask(DialogTypes type, string? cancel = null) =>
+            cut.InvokeAsync(() => dialogs.ConfirmAsync(new AlertDialogModel { Type = type, Body = "DIALOG.REMOVE_USER_BODY", Confirm = "GENERAL.REMOVE", Cancel = cancel }));
+
+        foreach (var type in new[] { DialogTypes.Success, DialogTypes.Error, DialogTypes.Information, DialogTypes.Warning })
+        {
+            var answer = Ask(type);
+            cut.WaitForAssertion(() => Assert.Contains($"alert--{type.ToString().ToLowerInvariant()}", cut.Find(".alert").ClassName), Patience);
+            Assert.Contains("Vill du ta bort användaren från företaget?", cut.Find(".alert").TextContent);
+            cut.FindAll(".alert .customButton")[0].Click();
+            Assert.Equal(true, (await answer).Data);
+        }
+
+        var cancelled = Ask(DialogTypes.Warning, "PHRASES.CONTINUE_WITHOUT_SAVING");
+        cut.WaitForAssertion(() => cut.FindAll(".alert .customButton")[1].Click(), Patience);
+        Assert.Equal(false, (await cancelled).Data);
+
+        var closed = Ask(DialogTypes.Warning);
+        cut.WaitForAssertion(() => cut.Find(".mud-dialog .mud-button-close").Click(), Patience);
+        Assert.True((await closed).Canceled);
+    }
 }
