@@ -17,12 +17,20 @@ public sealed class BrowserNavigation : NavigationManager
         Initialize("http://localhost/", "http://localhost/");
     }
 
+    protected override void SetNavigationLockState(bool value)
+    {
+    }
+
     protected override void NavigateToCore(string uri, NavigationOptions options)
     {
         var target = ToAbsoluteUri(uri).ToString();
         _ = _ctx.Renderer.Dispatcher.InvokeAsync(async () =>
         {
             await Task.Yield();
+            if (!await NotifyLocationChangingAsync(target, options.HistoryEntryState, false))
+            {
+                return;
+            }
             Uri = target;
             NotifyLocationChanged(false);
         });
