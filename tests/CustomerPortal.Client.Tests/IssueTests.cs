@@ -90,7 +90,7 @@ public class IssueTests
     }
 
     [Fact]
-    public async Task Comments_are_added_and_removed_by_their_author_only()
+    public async Task Comments_are_added_and_edited_and_removed_by_their_author_only()
     {
         var (portal, cut, issue) = await Open("KUND-2");
         using var __ = portal;
@@ -102,13 +102,21 @@ public class IssueTests
         cut.WaitForAssertion(() => Assert.Equal(3, issue.Instance.Issue!.Comments!.Count), Patience);
         Assert.Equal(3, (await portal.Backend.GetIssueComments("KUND-2"))!.Count());
 
+        portal.Ctx.JSInterop.Setup<string>("tinyEditor.getContent", i => (string)i.Arguments[0]! == "tinyEditorComment").SetResult("<p>Tack så mycket!</p>");
+        cut.Find(".commentMenu button").Click();
+        cut.WaitForAssertion(() => cut.FindAll(".mud-popover-open .mud-list-item").Single(i => i.TextContent.Contains("Redigera")).Click(), Patience);
+        cut.WaitForAssertion(() => cut.Find("#tinyEditorComment"), Patience);
+        cut.FindAll("#issue-description .customButton").First(b => b.TextContent == "Spara").Click();
+        cut.WaitForAssertion(() => Assert.Contains("Tack så mycket!", cut.Find("#issue-description").TextContent), Patience);
+        Assert.Contains((await portal.Backend.GetIssueComments("KUND-2"))!, c => c.CommentAsHtml == "<p>Tack så mycket!</p>");
+
         cut.Find(".commentMenu button").Click();
         cut.WaitForAssertion(() => cut.FindAll(".mud-popover-open .mud-list-item").Single(i => i.TextContent.Contains("Ta bort")).Click(), Patience);
         cut.WaitForAssertion(() => Assert.Contains("Vill du ta bort kommentaren?", cut.Markup), Patience);
         cut.FindAll(".alert .customButton")[0].Click();
         cut.WaitForAssertion(() => Assert.Equal(2, issue.Instance.Issue!.Comments!.Count), Patience);
         Assert.Equal(2, (await portal.Backend.GetIssueComments("KUND-2"))!.Count());
-        Assert.DoesNotContain("Tack!", cut.Find("#issue-description").TextContent);
+        Assert.DoesNotContain("Tack", cut.Find("#issue-description").TextContent);
     }
 
     [Fact]

@@ -98,7 +98,7 @@ public class InfiniteScrolling<T> : ComponentBase, IAsyncDisposable
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<MudBlazor.MudVirtualize<T>>(0);
-        builder.AddAttribute(1, "IsEnabled", true);
+        builder.AddAttribute(1, "Enabled", true);
         builder.AddAttribute(2, "Items", (ICollection<T>)_items);
         builder.AddAttribute(3, "ChildContent", (RenderFragment<T>)(item => itemBuilder =>
         {
