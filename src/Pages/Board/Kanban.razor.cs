@@ -217,7 +217,7 @@ public partial class Kanban : ComponentWithTranslations
         return Versions.AsQueryable().Search(new []{ "Name" }, arg)?.ToList() ?? new List<ProjectVersionDto>();
     }
 
-    public async void Dispose(bool disposing)
+    protected override async void Dispose(bool disposing)
     {
         Interceptor.DisposeEvent();
         IssueState.StateChanged -= IssueChanged;

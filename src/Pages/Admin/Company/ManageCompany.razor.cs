@@ -120,7 +120,7 @@ namespace CustomerPortal.Client.Pages.Admin.Company {
             }
         }
         
-        public void Dispose(bool disposing){
+        protected override void Dispose(bool disposing){
             Interceptor.DisposeEvent();
             base.Dispose(disposing);
         }

@@ -223,7 +223,7 @@ public class ManageUsers : ComponentWithTranslations
         await base.OnInitializedAsync();
     }
 
-    public void Dispose(bool disposing)
+    protected override void Dispose(bool disposing)
     {
         Interceptor.DisposeEvent();
         base.Dispose(disposing);
