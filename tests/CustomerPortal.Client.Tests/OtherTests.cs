@@ -45,14 +45,13 @@ public class OtherTests
     }
 
     [Fact]
-    public async Task Counter_page_shows_the_route_count_or_the_query_count()
+    public void Counter_page_shows_the_route_count_or_the_query_count()
     {
         using var portal = new Portal(withServer: false);
         var cut = portal.Render<Pages.Modal.ModalPage>(b => b.AddAttribute(7, "CurrentCount", 5));
         Assert.Equal("5", cut.Find("p").TextContent);
         portal.Navigation.NavigateTo("/counterpath?initialCount=7");
         cut.WaitForAssertion(() => Assert.Equal("7", cut.Find("p").TextContent), Patience);
-        await Task.CompletedTask;
     }
 
     [Fact]
