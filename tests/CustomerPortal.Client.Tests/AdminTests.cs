@@ -129,7 +129,7 @@ public class AdminTests
         cut.FindAll(".FieldHover").First(f => f.TextContent.Contains("Ulla")).QuerySelector(".exit")!.Click();
         cut.WaitForAssertion(() => cut.Find(".alert .customButton").Click(), Patience);
         cut.WaitForAssertion(() => Assert.DoesNotContain("user@kund.test", cut.Markup), Patience);
-        Assert.DoesNotContain((await portal.Backend.GetCompany(2))!.Users!, u => u.Email == "user@kund.test");
+        cut.WaitForAssertion(() => Assert.DoesNotContain(portal.Backend.GetCompany(2).Result!.Users!, u => u.Email == "user@kund.test"), Patience);
     }
 
     [Fact]

@@ -73,7 +73,7 @@ public class IssueTests
             var column = cut.FindAll(".board").First(b => b.TextContent.Contains("KUND-2"));
             Assert.Equal(2, column.ParentElement!.Children.ToList().IndexOf(column));
         }, Patience);
-        Assert.Equal("10400", (await portal.Backend.GetIssue("KUND-2"))!.Status!.Id);
+        cut.WaitForAssertion(() => Assert.Equal("10400", portal.Backend.GetIssue("KUND-2").Result!.Status!.Id), Patience);
     }
 
     [Fact]
@@ -86,7 +86,7 @@ public class IssueTests
         cut.WaitForAssertion(() => cut.Find("#tinyEditorDescription"), Patience);
         cut.FindAll("#issue-description .customButton").First(b => b.TextContent == "Spara").Click();
         cut.WaitForAssertion(() => Assert.Contains("Ny beskrivning", cut.Find("#issue-description .hover-input").TextContent), Patience);
-        Assert.Equal("<p>Ny beskrivning</p>", (await portal.Backend.GetIssue("KUND-2"))!.DescriptionAsHtml);
+        cut.WaitForAssertion(() => Assert.Equal("<p>Ny beskrivning</p>", portal.Backend.GetIssue("KUND-2").Result!.DescriptionAsHtml), Patience);
     }
 
     [Fact]
@@ -108,14 +108,14 @@ public class IssueTests
         cut.WaitForAssertion(() => cut.Find("#tinyEditorComment"), Patience);
         cut.FindAll("#issue-description .customButton").First(b => b.TextContent == "Spara").Click();
         cut.WaitForAssertion(() => Assert.Contains("Tack så mycket!", cut.Find("#issue-description").TextContent), Patience);
-        Assert.Contains((await portal.Backend.GetIssueComments("KUND-2"))!, c => c.CommentAsHtml == "<p>Tack så mycket!</p>");
+        cut.WaitForAssertion(() => Assert.Contains(portal.Backend.GetIssueComments("KUND-2").Result!, c => c.CommentAsHtml == "<p>Tack så mycket!</p>"), Patience);
 
         cut.Find(".commentMenu button").Click();
         cut.WaitForAssertion(() => cut.FindAll(".mud-popover-open .mud-list-item").Single(i => i.TextContent.Contains("Ta bort")).Click(), Patience);
         cut.WaitForAssertion(() => Assert.Contains("Vill du ta bort kommentaren?", cut.Markup), Patience);
         cut.FindAll(".alert .customButton")[0].Click();
         cut.WaitForAssertion(() => Assert.Equal(2, issue.Instance.Issue!.Comments!.Count), Patience);
-        Assert.Equal(2, (await portal.Backend.GetIssueComments("KUND-2"))!.Count());
+        cut.WaitForAssertion(() => Assert.Equal(2, portal.Backend.GetIssueComments("KUND-2").Result!.Count()), Patience);
         Assert.DoesNotContain("Tack", cut.Find("#issue-description").TextContent);
     }
 
@@ -162,8 +162,11 @@ public class IssueTests
         await cut.InvokeAsync(() => fields[1].Instance.ValueChanged.InvokeAsync(ulla));
 
         cut.WaitForAssertion(() => Assert.Equal(new[] { "Adam Admin", "Ulla Användare" }, cut.FindAll("#issue-details input").Select(i => i.GetAttribute("value"))), Patience);
-        var saved = (await portal.Backend.GetIssue("KUND-2"))!;
-        Assert.Equal(("Adam", "Ulla"), (saved.Assignee?.FirstName, saved.Reporter?.FirstName));
+        cut.WaitForAssertion(() =>
+        {
+            var saved = portal.Backend.GetIssue("KUND-2").Result!;
+            Assert.Equal(("Adam", "Ulla"), (saved.Assignee?.FirstName, saved.Reporter?.FirstName));
+        }, Patience);
     }
 
     [Fact]
