@@ -92,6 +92,27 @@ public class BoardTests
         cut.WaitForAssertion(() => Assert.Equal("1", portal.Storage["Grouping"]), Patience);
     }
 
+    [Theory]
+    [InlineData("GET Project/ProjectStatuses/10000")]
+    [InlineData("GET Project/ProjectVersions/KUND")]
+    public async Task Board_fills_in_when_the_project_answers_after_its_issues(string heldRoute)
+    {
+        using var portal = new Portal();
+        await portal.SignIn("user@kund.test", "User123!");
+        var project = new TaskCompletionSource();
+        portal.Http.Hold(heldRoute, project.Task);
+        var cut = portal.Render<Kanban>();
+        await cut.InvokeAsync(async () =>
+        {
+            portal.Get<IDispatcher>().Dispatch(new SetProjectAction((await portal.Backend.GetProject("KUND"))!));
+            portal.Get<IDispatcher>().Dispatch(new SetIssuesAction("KUND"));
+        });
+        cut.WaitForAssertion(() => Assert.Contains("KUND-2", Keys(portal)), Patience);
+        project.SetResult();
+        cut.WaitForAssertion(() => Assert.Equal(new[] { "Inloggning (2 ärenden)", "Rapporter (1 ärende)", "Ärenden utan gruppering (2 ärenden)" }, Groups(cut)), Patience);
+        cut.WaitForAssertion(() => Assert.False(cut.FindComponent<CustomAutoComplete<ProjectVersionDto>>().Instance.Disabled), Patience);
+    }
+
     [Fact]
     public async Task Version_filter_narrows_the_board_and_clearing_it_shows_all_again()
     {

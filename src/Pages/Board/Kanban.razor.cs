@@ -79,14 +79,14 @@ public partial class Kanban : ComponentWithTranslations
                 Issues = IssueState.Value.CurrentIssues;
             }
 
-            // The grouping tab is restored from local storage. A missing key reads as 0, which
-            // selects the epic tab.
-            UpdateGrouping(await localStorage.GetItemAsync<int>("Grouping"));
             // Handlers are attached only after the current state has been copied, so later store
             // changes overwrite these initial values.
             StatusState.StateChanged += StatusChanged;
             VersionState.StateChanged += VersionChanged;
             IssueState.StateChanged += IssueChanged;
+            // The grouping tab is restored from local storage. A missing key reads as 0, which
+            // selects the epic tab.
+            UpdateGrouping(await localStorage.GetItemAsync<int>("Grouping"));
             StateHasChanged();
             if (ProjectState.Value.CurrentProject?.Key is not null)
             {
@@ -168,13 +168,15 @@ public partial class Kanban : ComponentWithTranslations
         StateHasChanged();
     }
 
-    private void StatusChanged(object? sender, EventArgs args)
+    private async void StatusChanged(object? sender, EventArgs args)
     {
         // A null status list keeps the previous columns rather than emptying the board.
         if (StatusState.Value.CurrentStatus != null)
         {
             AllowedStatuses = StatusState.Value.CurrentStatus;
         }
+        UpdateGrouping(await localStorage.GetItemAsync<int>("Grouping"));
+        StateHasChanged();
     }
 
         
@@ -186,6 +188,7 @@ public partial class Kanban : ComponentWithTranslations
         {
             Versions = VersionState.Value.CurrentVersions;
         }
+        StateHasChanged();
     }
     
     protected void OpenDialog(IssuesDto issue)

@@ -64,7 +64,7 @@ namespace CustomerPortal.Client.Store.Features.Project
                 return;
             }
 
-            // The statuses come first: the board groups the issues by them when the issues arrive.
+            // The issues load meanwhile; the board regroups them whichever of the two arrives last.
             dispatcher.Dispatch(new SetStatusesAction(await _backend.ProjectStatuses(action.Project.Id ?? "")));
             dispatcher.Dispatch(new SetVersionsAction(await _backend.GetProjectVersions(action.Project.Key ?? "")));
             await _localStorage.SetItemAsync(ProjectKey, action.Project.Key);
