@@ -1,3 +1,6 @@
+using System.Buffers.Text;
+using System.Text;
+using System.Text.Json.Nodes;
 using Bunit;
 using CustomerPortal.Client.Pages.Authentication;
 using CustomerPortal.Client.Pages.Authentication.Login;
@@ -52,6 +55,19 @@ public class AccountTests
 
         using (var portal = new Portal())
         {
+            // The stored token's exp an hour back: lapsed to the client, and refused by the server.
+            await portal.SignIn("admin@kund.test", "Admin123!");
+            var token = portal.Storage["authToken"].Trim('"').Split('.');
+            var payload = JsonNode.Parse(Base64Url.DecodeFromChars(token[1]))!;
+            payload["exp"] = DateTimeOffset.UtcNow.AddHours(-1).ToUnixTimeSeconds();
+            portal.Storage["authToken"] = $"\"{token[0]}.{Base64Url.EncodeToString(Encoding.UTF8.GetBytes(payload.ToJsonString()))}.{token[2]}\"";
+            var cut = portal.Render<CheckAuth>();
+            cut.WaitForAssertion(() => Assert.EndsWith("/Kanban", portal.Navigation.Uri), Patience);
+            Assert.Single(portal.Http.Requests, r => r.Route == "POST token/refresh");
+        }
+
+        using (var portal = new Portal())
+        {
             portal.Storage["ProjectKey"] = "\"KUND\"";
             var cut = portal.Render<CheckAuth>();
             cut.WaitForAssertion(() => Assert.EndsWith("/Login", portal.Navigation.Uri), Patience);
@@ -75,20 +91,20 @@ public class AccountTests
     }
 
     [Fact]
-    public void Forgot_password_confirms_a_known_email_and_reports_an_unknown_one()
+    public async Task Forgot_password_confirms_a_known_email_and_reports_an_unknown_one()
     {
         using var portal = new Portal();
         var cut = portal.Render<Reset>();
         cut.WaitForAssertion(() => Assert.Contains("Återställ lösenord", cut.Markup), Patience);
         Assert.True(cut.Find("#submit_button").HasAttribute("disabled"));
 
-        cut.Find("input").Change("nobody@kund.test");
+        cut.Find("input").Input("nobody@kund.test");
         cut.WaitForAssertion(() => Assert.False(cut.Find("#submit_button").HasAttribute("disabled")), Patience);
         cut.Find("#submit_button").Click();
         cut.WaitForAssertion(() => Assert.Contains("Det finns inget konto med den e-postadressen.", cut.Markup), Patience);
 
-        cut.Find("input").Change("user@kund.test");
-        cut.Find("#submit_button").Click();
+        cut.Find("input").Input("user@kund.test");
+        await portal.PressEnter(cut);
         cut.WaitForAssertion(() => Assert.Contains("Vi har skickat ett e-postmeddelande", cut.Markup), Patience);
     }
 

@@ -8,7 +8,7 @@ namespace CustomerPortal.Client.Pages.Authentication;
 [Route("/Authentication/CheckAuth")]
 [Layout(typeof(EmptyLayout))]
 [Route("/")]
-public partial class CheckAuth
+public partial class CheckAuth : IDisposable
 {
     [CascadingParameter]
     private Task<AuthenticationState> AuthenticationState { get; set; }
@@ -16,12 +16,18 @@ public partial class CheckAuth
     private NavigationManager NavigationManager { get; set; }
     [Inject]
     private IBackendService Service { get; set; }
+    [Inject]
+    private CustomerPortal.Client.Service.HttpInterceptorService Interceptor { get; set; }
     /// <summary>
     /// Root route entry: authenticated users go to "Kanban" when active, otherwise to "Login";
     /// unauthenticated users are logged out.
     /// </summary>
     protected override async Task OnInitializedAsync()
     {
+        // Registered on init and released in Dispose, so a lapsed token is renewed before
+        // IsActive asks the server.
+        Interceptor.RegisterEvent();
+
         // Without a cascading authentication state nothing is checked and no navigation happens.
         if (AuthenticationState != null)
         {
@@ -41,4 +47,6 @@ public partial class CheckAuth
 
         await base.OnInitializedAsync();
     }
+
+    public void Dispose() => Interceptor.DisposeEvent();
 }

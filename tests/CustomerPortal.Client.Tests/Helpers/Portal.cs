@@ -6,12 +6,14 @@ using Fluxor.Blazor.Web;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using MudBlazor;
+using MudBlazor.Services;
 using PortalServer;
 
 namespace CustomerPortal.Client.Tests.Helpers;
@@ -53,6 +55,19 @@ public sealed class Portal : IDisposable
     public NavigationManager Navigation => Ctx.Services.GetRequiredService<NavigationManager>();
     public IBackendService Backend => Ctx.Services.GetRequiredService<IBackendService>();
     public T Get<T>() where T : notnull => Ctx.Services.GetRequiredService<T>();
+
+    /// <summary>
+    /// Presses Enter as the key interceptor's script reports it: from a field inside an element of
+    /// the subscription's target class, within the subscribed element.
+    /// </summary>
+    public async Task PressEnter(IRenderedComponent<ContainerFragment> cut)
+    {
+        var subscription = Ctx.JSInterop.Invocations["mudKeyInterceptor.connect"].Last().Arguments;
+        Assert.NotEmpty(cut.FindAll($"#{subscription[1]} .{((KeyInterceptorOptions)subscription[2]!).TargetClass} input"));
+        // The script calls the service's [JSInvokable] OnKeyDown through the reference it was given.
+        var service = subscription[0]!.GetType().GetProperty("Value")!.GetValue(subscription[0])!;
+        await cut.InvokeAsync(() => (Task)service.GetType().GetMethod("OnKeyDown")!.Invoke(service, new object[] { subscription[1]!, new KeyboardEventArgs { Key = "Enter" } })!);
+    }
 
     public async Task SignIn(string email, string password) =>
         Assert.True((await Backend.Login(new LoginModelDTO { Email = email, Password = password })).ReturnState);

@@ -261,7 +261,7 @@ namespace CustomerPortal.Client.Pages.Authentication.Login
         }
 
         /// <summary>
-        /// The interceptor's KeyDown event takes a void handler, so HandleLogin is awaited inside
+        /// SubscribeAsync is given a void handler for key-down, so HandleLogin is awaited inside
         /// an async void method.
         /// </summary>
         private async void KeyDown(KeyboardEventArgs e)

@@ -99,7 +99,7 @@ public class Reset : ComponentWithTranslations
             builder.CloseElement();
             builder.AddMarkupContent(35, "\n                ");
             builder.OpenComponent<MudForm>(36);
-            // This id must match the element id passed to the key interceptor's Connect call.
+            // This id must match the element id passed to the key interceptor's SubscribeAsync call.
             builder.AddAttribute(37, "id", "form");
             builder.AddAttribute(38, "Model", ResetDto);
             builder.AddAttribute(39, "class", "d-flex flex-column gap-6 mt-6");
@@ -109,8 +109,8 @@ public class Reset : ComponentWithTranslations
             builder.AddAttribute(41, "IsValid", _success);
             builder.AddAttribute(42, "IsValidChanged", EventCallback.Factory.Create<bool>(this, value => { _success = value; }));
             builder.AddAttribute(43, "ChildContent", (RenderFragment)RenderForm);
-            // Sequence 67 follows the form's child content, which uses 44 to 66 in RenderForm, so
-            // sequence numbers stay unique across this component.
+            // Sequence 67 follows the form's child content, which uses 44 to 66, 93 and 94 in
+            // RenderForm, so sequence numbers stay unique across this component.
             builder.AddComponentReferenceCapture(67, value => FormRef = (MudForm)value);
             builder.CloseComponent();
             return;
@@ -167,6 +167,10 @@ public class Reset : ComponentWithTranslations
         builder.AddAttribute(53, "Validation", new EmailAddressAttribute { ErrorMessage = Translation["ERROR_MESSAGES.INVALID_EMAIL"] });
         builder.AddAttribute(54, "Value", ResetDto.Email);
         builder.AddAttribute(55, "ValueChanged", EventCallback.Factory.Create<string>(this, value => { ResetDto.Email = value; }));
+        // The "pw" class is the TargetClass of the key interceptor, and Immediate keeps the value
+        // current while typing, so Enter in this field submits what was typed.
+        builder.AddAttribute(93, "Class", "pw");
+        builder.AddAttribute(94, "Immediate", true);
         builder.AddComponentReferenceCapture(56, value => EmailRef = (CustomTextField<string>)value);
         builder.CloseComponent();
         builder.CloseElement();
@@ -242,7 +246,7 @@ public class Reset : ComponentWithTranslations
     }
 
     /// <summary>
-    /// async void is required to match the interceptor's KeyDown event signature, so an exception
+    /// async void fits the Action that SubscribeAsync takes for key-down, so an exception
     /// thrown by ResetPassword here is not observed by any caller. Shift+Enter is ignored; any
     /// other Enter submits the same model the button uses.
     /// </summary>

@@ -269,12 +269,12 @@ namespace CustomerPortal.Client.Pages.Authentication.ResetPassword;
             {
                 // Only Enter on elements with class "pw" (the confirm field) is intercepted.
                 // "key+none" prevents the browser default only when no modifier is held.
+                // Enter in the confirm field submits the form the same way as the button.
                 await KeyInterceptor.SubscribeAsync("form", new KeyInterceptorOptions()
                 {
                     TargetClass = "pw",
                     Keys = { new KeyOptions { Key="Enter", PreventDown = "key+none" , SubscribeDown = true} }
                 }, KeyDown);
-                // Enter in the confirm field submits the form the same way as the button.
              
             }
             await base.OnAfterRenderAsync(firstRender);
