@@ -95,6 +95,33 @@ public class AdminTests
         Assert.Contains("Företaget har tagits bort.", cut.Markup);
     }
 
+    [Theory]
+    [InlineData("Fortsätt utan att spara", true)]
+    [InlineData("Spara och fortsätt", false)]
+    public async Task All_users_asks_whether_to_keep_a_removal_when_cancelled(string answer, bool userStays)
+    {
+        using var portal = new Portal();
+        await portal.SignIn("superadmin@portal.test", "Super123!");
+        var company = (await portal.Backend.GetCompany(2))!;
+        foreach (var name in new[] { "Kim", "Eva" })
+        {
+            Assert.True((await portal.Backend.InviteUser(new RegisterModelDto { FirstName = name, LastName = "Ny", Email = $"{name}@kund.test", Company = company })).ReturnState);
+        }
+        var cut = portal.Render<ManageCompany>();
+        cut.WaitForAssertion(() => cut.FindAll(".CustomTable tbody tr").First(r => r.TextContent.Contains("Kundföretaget")).Click(), Patience);
+        var edit = cut.WaitForComponent<EditCompany>(Patience);
+        cut.WaitForAssertion(() => edit.FindAll(".customButton").First(b => b.TextContent.Contains("Alla användare")).Click(), Patience);
+        var all = cut.WaitForComponent<CompanyUsers>(Patience);
+        all.FindAll(".FieldHover").First(f => f.TextContent.Contains("Ulla")).QuerySelector(".exit")!.Click();
+        cut.WaitForAssertion(() => cut.Find(".alert .customButton").Click(), Patience);
+        cut.WaitForAssertion(() => Assert.DoesNotContain("user@kund.test", all.Markup), Patience);
+
+        all.FindAll("button").First(b => b.TextContent.Contains("Avbryt")).Click();
+        cut.WaitForAssertion(() => cut.FindAll(".alert button").First(b => b.TextContent.Contains(answer)).Click(), Patience);
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindComponents<CompanyUsers>()), Patience);
+        Assert.Equal(userStays, edit.Markup.Contains("user@kund.test"));
+    }
+
     [Fact]
     public async Task Own_company_saves_invites_with_a_role_removes_and_guards_unsaved_changes()
     {
@@ -153,17 +180,20 @@ public class AdminTests
     [InlineData("superadmin@portal.test", "Super123!", "Kanban|Företag|Användare")]
     [InlineData("admin@kund.test", "Admin123!", "Kanban|Ditt företag")]
     [InlineData("user@kund.test", "User123!", "Kanban")]
-    public async Task Navigation_shows_the_links_of_the_role_the_version_and_collapses(string email, string password, string links)
+    public async Task Navigation_shows_the_links_of_the_role_the_version_and_closes_and_opens_again(string email, string password, string links)
     {
         var (portal, cut) = await Page<MainLayout>(email, password);
         using var _ = portal;
         cut.WaitForAssertion(() => Assert.Equal(links, string.Join("|", cut.FindAll(".NavItem").Select(l => l.TextContent.Trim()))), Patience);
         Assert.Contains("Version: 1.0.0", cut.Markup);
         cut.WaitForAssertion(() => Assert.Contains(email, cut.Find(".login-display").InnerHtml + portal.Get<Service.Backend.IBackendService>().GetMe().Result?.Email), Patience);
-        var open = cut.FindComponent<NavMenu>().Instance.IsOpen;
-        cut.Find(".navMenuNameContainer button").Click();
-        cut.WaitForAssertion(() => Assert.Equal(!open, cut.FindComponent<NavMenu>().Instance.IsOpen), Patience);
-        cut.Find(".navMenuNameContainer button").Click();
-        cut.WaitForAssertion(() => Assert.Equal(open, cut.FindComponent<NavMenu>().Instance.IsOpen), Patience);
+        // Without a browser the viewport reads as narrow, so the drawer starts closed, as below Lg.
+        foreach (var toggle in new[] { ".mud-layout > .mud-icon-button", ".navMenuNameContainer button", ".mud-layout > .mud-icon-button" })
+        {
+            var open = cut.FindComponent<NavMenu>().Instance.IsOpen;
+            Assert.Equal(open, cut.FindAll(".mud-layout > .mud-icon-button").Count == 0);
+            cut.Find(toggle).Click();
+            cut.WaitForAssertion(() => Assert.Equal(!open, cut.FindComponent<NavMenu>().Instance.IsOpen), Patience);
+        }
     }
 }

@@ -97,6 +97,7 @@ public partial class CompanyUsers : ComponentBase
                 _users.RemoveAll(x => x.Id == user.Id);
 
                 Users = _users;
+                IsNotSave = true;
                 StateHasChanged();
             }
         }
