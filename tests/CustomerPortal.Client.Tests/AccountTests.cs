@@ -8,7 +8,6 @@ using CustomerPortal.Client.Pages.Authentication.Logout;
 using CustomerPortal.Client.Pages.Authentication.Reset;
 using CustomerPortal.Client.Pages.Authentication.ResetPassword;
 using CustomerPortal.Client.Service;
-using CustomerPortal.Client.Store.Features.Project.Actions.Set;
 using CustomerPortal.Client.Store.State;
 using CustomerPortal.Client.Tests.Helpers;
 using Fluxor;
@@ -20,7 +19,7 @@ public class AccountTests
     private static readonly TimeSpan Patience = TimeSpan.FromSeconds(10);
 
     [Fact]
-    public void Sign_in_stores_the_tokens_and_opens_the_board_and_refusals_show_their_messages()
+    public async Task Sign_in_stores_the_tokens_and_opens_the_board_and_refusals_show_their_messages()
     {
         using var portal = new Portal();
         var cut = portal.Render<Login>();
@@ -37,7 +36,7 @@ public class AccountTests
         cut.WaitForAssertion(() => Assert.Contains("Fel e-postadress eller lösenord", cut.Find(".text-error").TextContent), Patience);
 
         cut.Find("input[type=password]").Input("User123!");
-        cut.Find("#submit_button").Click();
+        await portal.PressEnter(cut);
         cut.WaitForAssertion(() => Assert.EndsWith("/Kanban", portal.Navigation.Uri), Patience);
         Assert.True(portal.Storage.ContainsKey("authToken") && portal.Storage.ContainsKey("refreshToken"));
         Assert.Equal("bearer", portal.Get<HttpClient>().DefaultRequestHeaders.Authorization?.Scheme);
@@ -78,11 +77,11 @@ public class AccountTests
     [Fact]
     public async Task Sign_out_clears_storage_store_and_header_and_opens_sign_in()
     {
-        using var portal = new Portal();
-        await portal.SignIn("user@kund.test", "User123!");
+        var (portal, board) = await BoardTests.Board();
+        using var _ = portal;
         var cut = portal.Render<Logout>();
         cut.WaitForAssertion(() => Assert.EndsWith("/Login", portal.Navigation.Uri), Patience);
-        portal.Get<IDispatcher>().Dispatch(new SetProjectAction(null));
+        cut.WaitForAssertion(() => Assert.Null(portal.Get<IState<IssuesState>>().Value.CurrentIssues), Patience);
 
         Assert.DoesNotContain("authToken", portal.Storage.Keys);
         Assert.DoesNotContain("refreshToken", portal.Storage.Keys);

@@ -177,16 +177,16 @@ public class AdminTests
     }
 
     [Theory]
-    [InlineData("superadmin@portal.test", "Super123!", "Kanban|Företag|Användare")]
-    [InlineData("admin@kund.test", "Admin123!", "Kanban|Ditt företag")]
-    [InlineData("user@kund.test", "User123!", "Kanban")]
-    public async Task Navigation_shows_the_links_of_the_role_the_version_and_closes_and_opens_again(string email, string password, string links)
+    [InlineData("superadmin@portal.test", "Super123!", "Sara Superadmin", "Kanban|Företag|Användare")]
+    [InlineData("admin@kund.test", "Admin123!", "Adam Admin", "Kanban|Ditt företag")]
+    [InlineData("user@kund.test", "User123!", "Ulla Användare", "Kanban")]
+    public async Task Navigation_shows_the_links_of_the_role_the_version_and_closes_and_opens_again(string email, string password, string name, string links)
     {
         var (portal, cut) = await Page<MainLayout>(email, password);
         using var _ = portal;
         cut.WaitForAssertion(() => Assert.Equal(links, string.Join("|", cut.FindAll(".NavItem").Select(l => l.TextContent.Trim()))), Patience);
         Assert.Contains("Version: 1.0.0", cut.Markup);
-        cut.WaitForAssertion(() => Assert.Contains(email, cut.Find(".login-display").InnerHtml + portal.Get<Service.Backend.IBackendService>().GetMe().Result?.Email), Patience);
+        cut.WaitForAssertion(() => Assert.Equal(name, cut.Find(".login-display .mud-typography").TextContent), Patience);
         // Without a browser the viewport reads as narrow, so the drawer starts closed, as below Lg.
         foreach (var toggle in new[] { ".mud-layout > .mud-icon-button", ".navMenuNameContainer button", ".mud-layout > .mud-icon-button" })
         {

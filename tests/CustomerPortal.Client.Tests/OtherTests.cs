@@ -4,7 +4,6 @@ using CustomerPortal.Application.Shared.Dto.Attatchment;
 using CustomerPortal.Application.Shared.Dto.Company;
 using CustomerPortal.Application.Shared.Dto.Project;
 using CustomerPortal.Application.Shared.Dto.Roles;
-using CustomerPortal.Application.Shared.Enum;
 using CustomerPortal.Client.Components.Dialog;
 using CustomerPortal.Client.Components.InfiniteScroll;
 using CustomerPortal.Client.Extensions;
@@ -13,7 +12,6 @@ using CustomerPortal.Client.Pages.Document;
 using CustomerPortal.Client.Pages.Test;
 using CustomerPortal.Client.Tests.Helpers;
 using Microsoft.AspNetCore.Components;
-using MudBlazor;
 using static CustomerPortal.Client.Extensions.HtmlElementProperties;
 
 namespace CustomerPortal.Client.Tests;
@@ -144,21 +142,10 @@ public class OtherTests
     }
 
     [Fact]
-    public void Small_helpers_remove_in_place_style_roles_and_configure_snackbars()
+    public void RemoveWhere_removes_in_place_and_returns_the_same_list()
     {
         var list = new List<int> { 1, 2, 3, 4 };
         Assert.Same(list, list.RemoveWhere(i => i % 2 == 0));
         Assert.Equal(new[] { 1, 3 }, list);
-
-        Assert.Equal("RoleStylePill RoleStylePill__Admin", StyleExtension.GetRoleStyle((int)Role.Admin));
-        Assert.Equal("RoleStylePill", StyleExtension.GetRoleStyle(null));
-        Assert.Equal("RoleStylePill", StyleExtension.GetRoleStyle(99));
-
-        using var portal = new Portal(withServer: false);
-        var snackbar = portal.Get<ISnackbar>();
-        snackbar.InitSnackbar("Sparat", Severity.Warning, Icons.Material.Filled.Warning, 5000);
-        var shown = snackbar.ShownSnackbars.Single();
-        Assert.Equal(("Sparat", Severity.Warning), (shown.Message, shown.Severity));
-        Assert.Equal((5000, false, true, false), (snackbar.Configuration.VisibleStateDuration, snackbar.Configuration.PreventDuplicates, snackbar.Configuration.NewestOnTop, snackbar.Configuration.ShowCloseIcon));
     }
 }

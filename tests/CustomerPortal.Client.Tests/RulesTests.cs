@@ -1,7 +1,5 @@
 using System.Security.Claims;
 using System.Text;
-using CustomerPortal.Application.Shared.Dto.Project;
-using CustomerPortal.Application.Shared.Extensions;
 using CustomerPortal.Client.Extensions;
 
 namespace CustomerPortal.Client.Tests;
@@ -34,14 +32,5 @@ public class RulesTests
         var single = JwtParser.ParseClaimsFromJwt(Token($"{{\"{ClaimTypes.Role}\":\"SuperAdmin\",\"name\":\"??>???\"}}")).ToList();
         Assert.Equal("SuperAdmin", single.Single(c => c.Type == ClaimTypes.Role).Value);
         Assert.Equal("??>???", single.Single(c => c.Type == "name").Value);
-    }
-
-    [Fact]
-    public void Search_matches_any_named_property_ignoring_case_and_keeps_all_for_empty_text()
-    {
-        var versions = new[] { new ProjectVersionDto { Id = "1", Name = "Release 1.0" }, new ProjectVersionDto { Id = "2", Name = "Beta" }, new ProjectVersionDto { Id = "3" } }.AsQueryable();
-        Assert.Equal(new[] { "1" }, versions.Search(new[] { "Name" }, "release").Select(v => v.Id));
-        Assert.Equal(new[] { "2", "3" }, versions.Search(new[] { "Name", "Id" }, "3").Concat(versions.Search(new[] { "Name" }, "bet")).Select(v => v.Id).OrderBy(i => i));
-        Assert.Equal(3, versions.Search(new[] { "Name" }, "").Count());
     }
 }

@@ -58,11 +58,11 @@ public sealed class Portal : IDisposable
 
     /// <summary>
     /// Presses Enter as the key interceptor's script reports it: from a field inside an element of
-    /// the subscription's target class, within the subscribed element.
+    /// the subscription's target class, within the subscribed element ("form" on the sign-in pages).
     /// </summary>
     public async Task PressEnter(IRenderedComponent<ContainerFragment> cut)
     {
-        var subscription = Ctx.JSInterop.Invocations["mudKeyInterceptor.connect"].Last().Arguments;
+        var subscription = Ctx.JSInterop.Invocations["mudKeyInterceptor.connect"].Last(i => Equals(i.Arguments[1], "form")).Arguments;
         Assert.NotEmpty(cut.FindAll($"#{subscription[1]} .{((KeyInterceptorOptions)subscription[2]!).TargetClass} input"));
         // The script calls the service's [JSInvokable] OnKeyDown through the reference it was given.
         var service = subscription[0]!.GetType().GetProperty("Value")!.GetValue(subscription[0])!;
