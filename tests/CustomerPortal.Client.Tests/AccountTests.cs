@@ -1,6 +1,3 @@
-using System.Buffers.Text;
-using System.Text;
-using System.Text.Json.Nodes;
 using Bunit;
 using CustomerPortal.Client.Pages.Authentication;
 using CustomerPortal.Client.Pages.Authentication.Login;
@@ -8,6 +5,7 @@ using CustomerPortal.Client.Pages.Authentication.Logout;
 using CustomerPortal.Client.Pages.Authentication.Reset;
 using CustomerPortal.Client.Pages.Authentication.ResetPassword;
 using CustomerPortal.Client.Service;
+using CustomerPortal.Client.Shared;
 using CustomerPortal.Client.Store.State;
 using CustomerPortal.Client.Tests.Helpers;
 using Fluxor;
@@ -54,12 +52,8 @@ public class AccountTests
 
         using (var portal = new Portal())
         {
-            // The stored token's exp an hour back: lapsed to the client, and refused by the server.
             await portal.SignIn("admin@kund.test", "Admin123!");
-            var token = portal.Storage["authToken"].Trim('"').Split('.');
-            var payload = JsonNode.Parse(Base64Url.DecodeFromChars(token[1]))!;
-            payload["exp"] = DateTimeOffset.UtcNow.AddHours(-1).ToUnixTimeSeconds();
-            portal.Storage["authToken"] = $"\"{token[0]}.{Base64Url.EncodeToString(Encoding.UTF8.GetBytes(payload.ToJsonString()))}.{token[2]}\"";
+            portal.LapseToken();
             var cut = portal.Render<CheckAuth>();
             cut.WaitForAssertion(() => Assert.EndsWith("/Kanban", portal.Navigation.Uri), Patience);
             Assert.Single(portal.Http.Requests, r => r.Route == "POST token/refresh");
@@ -72,6 +66,16 @@ public class AccountTests
             cut.WaitForAssertion(() => Assert.EndsWith("/Login", portal.Navigation.Uri), Patience);
             Assert.DoesNotContain("ProjectKey", portal.Storage.Keys);
         }
+    }
+
+    [Fact]
+    public async Task Layout_renews_a_lapsed_token_before_the_app_bar_asks_who_is_signed_in()
+    {
+        using var portal = new Portal();
+        await portal.SignIn("admin@kund.test", "Admin123!");
+        portal.LapseToken();
+        var cut = portal.Render<MainLayout>();
+        cut.WaitForAssertion(() => Assert.Equal("Adam Admin", cut.Find(".login-display .mud-typography").TextContent), Patience);
     }
 
     [Fact]

@@ -1,3 +1,6 @@
+using System.Buffers.Text;
+using System.Text;
+using System.Text.Json.Nodes;
 using Bunit;
 using Bunit.Rendering;
 using CustomerPortal.Application.Shared.Dto.Account;
@@ -67,6 +70,17 @@ public sealed class Portal : IDisposable
         // The script calls the service's [JSInvokable] OnKeyDown through the reference it was given.
         var service = subscription[0]!.GetType().GetProperty("Value")!.GetValue(subscription[0])!;
         await cut.InvokeAsync(() => (Task)service.GetType().GetMethod("OnKeyDown")!.Invoke(service, new object[] { subscription[1]!, new KeyboardEventArgs { Key = "Enter" } })!);
+    }
+
+    /// <summary>
+    /// Sets the stored token's exp an hour back: lapsed to the client, and refused by the server.
+    /// </summary>
+    public void LapseToken()
+    {
+        var token = Storage["authToken"].Trim('"').Split('.');
+        var payload = JsonNode.Parse(Base64Url.DecodeFromChars(token[1]))!;
+        payload["exp"] = DateTimeOffset.UtcNow.AddHours(-1).ToUnixTimeSeconds();
+        Storage["authToken"] = $"\"{token[0]}.{Base64Url.EncodeToString(Encoding.UTF8.GetBytes(payload.ToJsonString()))}.{token[2]}\"";
     }
 
     public async Task SignIn(string email, string password) =>
