@@ -88,7 +88,18 @@ public class AdminTests
         Assert.Equal("Kim", saved.Users!.Single(u => u.Email == "kim@kund.test").FirstName);
         Assert.DoesNotContain(saved.Users!, u => u.Email == "user@kund.test");
 
+        cut.WaitForAssertion(() => Assert.DoesNotContain("Företaget har sparats.", cut.Markup), Patience);
         cut.FindAll(".CustomTable tbody tr").First(r => r.TextContent.Contains("Annat")).Click();
+        cut.WaitForAssertion(() => cut.FindAll(".CompanyDialog .edit-area").Last().Click(), Patience);
+        cut.Find("#description").Change("Kund i väst");
+        var answer = new TaskCompletionSource();
+        portal.Http.Hold("PUT Company/UpdateCompanyInfo", answer.Task);
+        cut.Find(".CompanyDialog .dialog-close").Click();
+        cut.WaitForAssertion(() => cut.FindAll(".alert button").First(b => b.TextContent.Contains("Spara och fortsätt")).Click(), Patience);
+        answer.SetResult();
+        cut.WaitForAssertion(() => Assert.Contains("Företaget har sparats.", cut.Markup), Patience);
+
+        cut.WaitForAssertion(() => cut.FindAll(".CustomTable tbody tr").First(r => r.TextContent.Contains("Annat")).Click(), Patience);
         cut.WaitForAssertion(() => cut.Find(".deleteCompanyButton").Click(), Patience);
         cut.WaitForAssertion(() => cut.Find(".alert .customButton").Click(), Patience);
         cut.WaitForAssertion(() => Assert.DoesNotContain("Annat Bolag AB", Rows(cut)), Patience);

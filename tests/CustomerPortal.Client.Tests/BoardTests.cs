@@ -165,5 +165,11 @@ public class BoardTests
         Assert.Contains("Steg för steg", cut.Find("#issue-description").TextContent);
         var created = (await portal.Backend.GetIssue("KUND-8"))!;
         Assert.Equal(("<p>Steg för steg</p>", "Task", "Standard"), (created.DescriptionAsHtml, created.IssueType?.Name, created.Priority?.Name));
+
+        portal.Http.On("POST Issue/CreateIssue", _ => throw new HttpRequestException("offline"));
+        cut.Find(".navButton").Click();
+        cut.WaitForAssertion(() => cut.Find(".create-issue-form input").Change("Utan nät"), Patience);
+        cut.Find("#dialog_submit").Click();
+        cut.WaitForAssertion(() => Assert.False(cut.Find("#dialog_submit").HasAttribute("disabled")), Patience);
     }
 }

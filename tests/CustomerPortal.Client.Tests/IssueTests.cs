@@ -79,14 +79,14 @@ public class IssueTests
     [Fact]
     public async Task Description_is_edited_in_the_editor_and_saved_on_the_server()
     {
-        var (portal, cut, _) = await Open("KUND-2");
+        var (portal, cut, _) = await Open("KUND-4");
         using var __ = portal;
         portal.Ctx.JSInterop.Setup<string>("tinyEditor.getContent", i => (string)i.Arguments[0]! == "tinyEditorDescription").SetResult("<p>Ny beskrivning</p>");
         cut.Find("#issue-description .hover-input").Click();
         cut.WaitForAssertion(() => cut.Find("#tinyEditorDescription"), Patience);
         cut.FindAll("#issue-description .customButton").First(b => b.TextContent == "Spara").Click();
         cut.WaitForAssertion(() => Assert.Contains("Ny beskrivning", cut.Find("#issue-description .hover-input").TextContent), Patience);
-        cut.WaitForAssertion(() => Assert.Equal("<p>Ny beskrivning</p>", portal.Backend.GetIssue("KUND-2").Result!.DescriptionAsHtml), Patience);
+        cut.WaitForAssertion(() => Assert.Equal("<p>Ny beskrivning</p>", portal.Backend.GetIssue("KUND-4").Result!.DescriptionAsHtml), Patience);
     }
 
     [Fact]
@@ -132,15 +132,16 @@ public class IssueTests
         cut.WaitForAssertion(() => Assert.Equal(5, cut.FindAll(".img-card").Count), Patience);
         Assert.Contains("Visa mindre", cut.Find(".ToggleButton").TextContent);
 
-        var pdf = issue.Instance.Issue!.Attachments!.First(a => a.FileName == "specifikation.pdf");
-        cut.FindAll(".img-card").First(c => c.TextContent.Contains("specifikation.pdf")).Click();
+        var shown = issue.Instance.Issue!.Attachments!.First(a => a.FileName == "a.txt");
+        cut.FindAll(".img-card").First(c => c.TextContent.Contains("a.txt")).Click();
         var carousel = cut.WaitForComponent<BigImage>(Patience);
-        cut.WaitForAssertion(() => Assert.Equal("specifikation.pdf", carousel.Instance.Name), Patience);
+        cut.WaitForAssertion(() => Assert.Equal("a.txt", carousel.Instance.Name), Patience);
         carousel.FindAll(".mud-icon-button")[1].Click();
-        cut.WaitForAssertion(() => Assert.Contains(portal.Ctx.JSInterop.Invocations, i => i.Identifier == "extensions.downloadFile" && (string?)i.Arguments[1] == "specifikation.pdf"), Patience);
+        cut.WaitForAssertion(() => Assert.Contains(portal.Ctx.JSInterop.Invocations, i => i.Identifier == "extensions.downloadFile" && (string?)i.Arguments[1] == "a.txt"), Patience);
         carousel.FindAll(".mud-icon-button")[0].Click();
         cut.WaitForAssertion(() => cut.FindAll(".alert .customButton")[0].Click(), Patience);
-        cut.WaitForAssertion(() => Assert.DoesNotContain(portal.Backend.GetIssueAttachments("KUND-2").Result!, a => a.Id == pdf.Id), Patience);
+        cut.WaitForAssertion(() => Assert.DoesNotContain(portal.Backend.GetIssueAttachments("KUND-2").Result!, a => a.Id == shown.Id), Patience);
+        Assert.Equal(carousel.Instance.Attachments[carousel.Instance.Index].FileName, carousel.Instance.Name);
 
         var zip = cut.FindAll(".img-card").First(c => c.TextContent.Contains("loggar.zip"));
         zip.QuerySelectorAll(".action-container button")[0].Click();

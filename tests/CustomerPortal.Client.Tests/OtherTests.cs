@@ -58,10 +58,15 @@ public class OtherTests
         using var portal = new Portal(withServer: false);
         var source = Enumerable.Range(1, 7).ToList();
         var starts = new List<int>();
-        ItemsProviderRequestDelegate<int> provider = request =>
+        TaskCompletionSource? gate = null;
+        ItemsProviderRequestDelegate<int> provider = async request =>
         {
             starts.Add(request.StartIndex);
-            return Task.FromResult(source.Skip(request.StartIndex).Take(3));
+            if (gate is not null)
+            {
+                await gate.Task;
+            }
+            return source.Skip(request.StartIndex).Take(3);
         };
         var cut = portal.Ctx.Render<InfiniteScrolling<int>>(p => p
             .Add(x => x.ItemsProvider, provider)
@@ -77,9 +82,27 @@ public class OtherTests
         Assert.Equal("1234567", string.Concat(cut.FindAll(".item").Select(i => i.TextContent)));
         Assert.Empty(cut.FindAll(".none"));
 
+        var merging = portal.Ctx.Render<InfiniteScrolling<int>>(p => p
+            .Add(x => x.ItemsProvider, provider)
+            .Add(x => x.ItemTemplate, item => $"<span class=\"item\">{item}</span>")
+            .Add(x => x.MergeGrouping, true)
+            .Add(x => x.MergeGroupingFunc, list => list.Distinct().ToList()));
+        await merging.InvokeAsync(() => merging.Instance.LoadMoreItems());
+        await merging.InvokeAsync(() => merging.Instance.LoadMoreItems());
+        Assert.Equal("123456", string.Concat(merging.FindAll(".item").Select(i => i.TextContent)));
+
         source.RemoveRange(2, 5);
         await cut.InvokeAsync(() => cut.Instance.RefreshItems());
         cut.WaitForAssertion(() => Assert.Equal("12", string.Concat(cut.FindAll(".item").Select(i => i.TextContent))), Patience);
+
+        gate = new TaskCompletionSource();
+        var loading = cut.InvokeAsync(() => cut.Instance.LoadMoreItems());
+        source.Insert(0, 0);
+        await cut.InvokeAsync(() => cut.Instance.RefreshItems());
+        gate.SetResult();
+        gate = null;
+        await loading;
+        cut.WaitForAssertion(() => Assert.Equal("012", string.Concat(cut.FindAll(".item").Select(i => i.TextContent))), Patience);
 
         source.Clear();
         await cut.InvokeAsync(() => cut.Instance.RefreshItems());

@@ -115,9 +115,8 @@ public class CustomAutoComplete<T>: ComponentWithTranslations
         builder.AddAttribute(37, "Dense", Dense);
         builder.AddAttribute(38, "Placeholder", Placeholder);
         builder.AddAttribute(39, "CloseIcon", CloseIcon);
-        // Without an ItemTemplate each entry renders empty, since no fallback to ToStringFunc is
-        // added here.
-        builder.AddAttribute(40, "ItemTemplate", (RenderFragment<T>)(item => itemBuilder =>
+        // Without an ItemTemplate none is passed on, so each entry shows its ToStringFunc text.
+        builder.AddAttribute(40, "ItemTemplate", ItemTemplate == null ? null : (RenderFragment<T>)(item => itemBuilder =>
         {
             if (ItemTemplate != null)
             {
@@ -130,9 +129,8 @@ public class CustomAutoComplete<T>: ComponentWithTranslations
             noItemsBuilder.AddAttribute(44, "class", "pa-1");
             if (NoItemsTemplate != null)
             {
-                // The template is added as an object, not invoked, since the empty-result slot has
-                // no item to pass.
-                noItemsBuilder.AddContent(45, (object)NoItemsTemplate);
+                // The empty-result slot has no item to pass, so the template gets the default.
+                noItemsBuilder.AddContent(45, NoItemsTemplate(default!));
             }
             else
             {

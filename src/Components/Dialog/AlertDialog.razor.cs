@@ -46,7 +46,7 @@ public class AlertDialog : ComponentWithTranslations
                     RenderIcon<Svg.Success>(builder, 8);
                     RenderBody(builder, 11);
                     builder.AddMarkupContent(17, "\n                        ");
-                    RenderButton(builder, 18, DialogModel.Confirm, "d-none", true, "mt-10 successButton", Variant.Filled, Color.Default);
+                    RenderButton(builder, 18, DialogModel.Confirm, "display:none;", true, "mt-10 successButton", Variant.Filled, Color.Default);
                     break;
                 case DialogTypes.Error:
                     RenderIcon<Svg.Error>(builder, 26);

@@ -140,9 +140,9 @@ public class BigImage : ComponentWithTranslations
         switch (context.MimeType)
         {
             case "application/octet-stream":
-                // EndsWith is case-sensitive here, so "clip.MP4" falls through to the no-preview
-                // panel. A null FileName does the same.
-                if (context.FileName?.EndsWith(".mp4") ?? false)
+                // EndsWith ignores case here, so "clip.MP4" is a video. A null FileName falls
+                // through to the no-preview panel.
+                if (context.FileName?.EndsWith(".mp4", StringComparison.OrdinalIgnoreCase) ?? false)
                 {
                     builder.OpenElement(50, "video");
                     builder.AddAttribute(51, "controls");
@@ -154,7 +154,7 @@ public class BigImage : ComponentWithTranslations
                     builder.CloseElement();
                     builder.CloseElement();
                 }
-                else if (context.FileName?.EndsWith(".gif") ?? false)
+                else if (context.FileName?.EndsWith(".gif", StringComparison.OrdinalIgnoreCase) ?? false)
                 {
                     builder.OpenComponent<MudImage>(57);
                     builder.AddAttribute(58, "Fluid", true);
@@ -313,10 +313,9 @@ public class BigImage : ComponentWithTranslations
             return;
 
         // After a delete the selection jumps to the last slide, for example 5 items minus one
-        // leaves Index 3. Id and Name are not updated here, so the header still names the deleted
-        // file until the carousel reports a change.
+        // leaves Index 3. Id and Name follow it, so the header names the slide shown.
         if (Attachments.Count > 0)
-            Index = Attachments.Count - 1;
+            IndexChanged(Attachments.Count - 1);
 
         StateHasChanged();
 

@@ -50,6 +50,9 @@ public class InfiniteScrolling<T> : ComponentBase, IAsyncDisposable
 
     // CancellationTokenSource for loading items asynchronously
     private CancellationTokenSource? _loadItemsCts;
+
+    // Flag to indicate that a refresh was asked for while items were loading
+    private bool _refreshPending;
     
     /// <summary>
     /// Gets or sets the optional element reference for the Infinite Scrolling component. If not set, the default referencet to viewport will be applied.
@@ -92,8 +95,9 @@ public class InfiniteScrolling<T> : ComponentBase, IAsyncDisposable
     [Parameter] public bool MergeGrouping { get; set; }
 
     /// <summary>
-    /// Items render through MudVirtualize, then the optional empty template, then a 2px marker div
-    /// that the JS observer watches to trigger the next page.
+    /// Items render through MudVirtualize, then the optional empty template, the loading template
+    /// while a page loads, then a 2px marker div that the JS observer watches to trigger the next
+    /// page.
     /// </summary>
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -116,6 +120,11 @@ public class InfiniteScrolling<T> : ComponentBase, IAsyncDisposable
         if (NoItemsFound)
         {
             builder.AddContent(5, NoItemsTemplate);
+        }
+
+        if (IsLoading)
+        {
+            builder.AddContent(10, LoadingTemplate);
         }
 
         builder.OpenElement(6, "div");
@@ -174,10 +183,14 @@ public class InfiniteScrolling<T> : ComponentBase, IAsyncDisposable
                 else if (MergeGrouping)
                 {
                     //This function will be only use to merge Grouping results.
-                    var merged = MergeGroupingFunc?.Invoke(items.ToList());
-                    // With merge grouping the merged list replaces the held items, and the new
-                    // page is still appended below; a null result leaves only the new page.
-                    _items = merged ?? new List<T>();
+                    var merged = MergeGroupingFunc?.Invoke(_items.Concat(items).ToList());
+                    // With merge grouping the merge of the held items and the new page replaces
+                    // the held items, so the page is not appended again; a null result appends it.
+                    if (merged != null)
+                    {
+                        _items = merged;
+                        items = Enumerable.Empty<T>();
+                    }
                 }
                 
                 _items.AddRange(items);
@@ -197,6 +210,12 @@ public class InfiniteScrolling<T> : ComponentBase, IAsyncDisposable
         // The second notify lets the parent hide its loading indicator.
         StateHasChanged();
         await LoadingChanged.InvokeAsync();
+        // A refresh asked for during this load runs now that it has ended.
+        if (_refreshPending)
+        {
+            _refreshPending = false;
+            RefreshItems();
+        }
     }
 
     /// <summary>
@@ -206,6 +225,8 @@ public class InfiniteScrolling<T> : ComponentBase, IAsyncDisposable
     {
         ReachedEnd = false;
         NoItemsFound = false;
+        // While a page loads, the refresh waits for it to end (see LoadMoreItems).
+        _refreshPending = IsLoading;
         // Dispatched via InvokeAsync so callers need not be on the renderer's context; the task is
         // not awaited.
         InvokeAsync(async () => await LoadMoreItems(true));

@@ -81,7 +81,8 @@ namespace CustomerPortal.Client.Components.Board.Imagecard
             // relies on each branch keeping distinct, unchanging numbers, such as 3, 5 and 9 here.
             builder.OpenElement(0, "div");
             builder.AddAttribute(1, "class", "img-card");
-            // Clicks anywhere on the card raise OnClick, including while a spinner is showing.
+            // Clicks on the card outside its action strip raise OnClick, including while a spinner
+            // is showing.
             builder.AddAttribute(2, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OnClick));
 
             // Uploading takes precedence and needs no Attachment, so a card can show progress
@@ -151,8 +152,8 @@ namespace CustomerPortal.Client.Components.Board.Imagecard
             builder.CloseElement();
 
             builder.OpenElement(15, "div");
-            // The action strip raises OnClick as well.
-            builder.AddAttribute(16, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OnClick));
+            // A click in the action strip stops here, so it does not reach the card's OnClick.
+            builder.AddEventStopPropagationAttribute(16, "onclick", true);
             builder.AddAttribute(17, "class", "action-container");
             builder.OpenElement(18, "span");
             builder.OpenElement(19, "div");
@@ -241,10 +242,9 @@ namespace CustomerPortal.Client.Components.Board.Imagecard
 
         private bool FileNameEndsWith(string suffix)
         {
-            // A null attachment or file name counts as no match. EndsWith(string) with no
-            // comparison argument is case-sensitive and culture-sensitive, so "PHOTO.GIF" does not
-            // end with ".gif".
-            return Attachment?.FileName?.EndsWith(suffix) ?? false;
+            // A null attachment or file name counts as no match. Case is ignored, so "PHOTO.GIF"
+            // ends with ".gif".
+            return Attachment?.FileName?.EndsWith(suffix, StringComparison.OrdinalIgnoreCase) ?? false;
         }
 
         private void RenderImage(RenderTreeBuilder builder, int sequence)

@@ -69,10 +69,10 @@ public partial class EditCompany : ComponentWithTranslations
             {
                 if (result)
                 {
-                    // OnSubmit is async void and is not awaited, so Close runs at once. OnSubmit's
-                    // own Close, with the backend response, then runs on a dialog that is already
-                    // closed.
+                    // OnSubmit closes the dialog itself once the backend has answered, so the
+                    // caller gets the save response.
                     OnSubmit();
+                    return;
                 }
                 MudDialog?.Close();
             }
@@ -172,7 +172,7 @@ public partial class EditCompany : ComponentWithTranslations
                 var company = response?.FirstOrDefault(x => x.Id == Company.Id);
                 if (company != null)
                 {
-                    Company.Users = company.Users.OrderBy(x => x.IsActive).ToList();
+                    Company.Users = company.Users.OrderBy(x => x.IsActive).ThenBy(x => x.LastName).ToList();
                 }
                 StateHasChanged();
             }
@@ -237,8 +237,10 @@ public partial class EditCompany : ComponentWithTranslations
             if (result)
             {
                 // Removing a user is sent to the backend at once and does not set IsNotSave. The
-                // list is replaced by the server's result, sorted with inactive users first.
+                // list is replaced by the server's result, sorted with inactive users first; a
+                // refusal without a list keeps the current one.
                 var response = await Backend.RemoveUserFromCompany(Company.Id, user);
+                if (response?.ResultList is null) return;
                 Company.Users = response.ResultList.OrderBy(x => x.IsActive).ToList();
                 StateHasChanged();
             }

@@ -64,8 +64,8 @@ public partial class CreateIssue : ComponentWithTranslations
     public bool Loading = false;
 
     /// <summary>
-    /// async void, so exceptions from the backend call are not observed by the caller and Loading
-    /// stays true if one is thrown.
+    /// async void, so the caller observes nothing: a request that fails on its way counts as a
+    /// failed create, and Loading is reset.
     /// </summary>
     private async void OnSubmit()
     {
@@ -79,7 +79,15 @@ public partial class CreateIssue : ComponentWithTranslations
         // validation.
         CreateIssueDto.Description = _descriptionRef?.ExportContent();
         
-        ResponseResult<IssuesDto>? test = await Backend.CreateIssue(CreateIssueDto);
+        ResponseResult<IssuesDto>? test;
+        try
+        {
+            test = await Backend.CreateIssue(CreateIssueDto);
+        }
+        catch (HttpRequestException)
+        {
+            test = null;
+        }
 
         // On failure the dialog stays open with the user's input intact.
         if (test is null || !test.ReturnState)

@@ -75,6 +75,8 @@ public class TargetedIssue : ComponentWithTranslations
                 Issue = await Backend.GetIssue(IssueKey);
                 if (Issue is null)
                 {
+                    LoadingIssues = false;
+                    StateHasChanged();
                     return;
                 }
 
@@ -299,9 +301,10 @@ public class TargetedIssue : ComponentWithTranslations
                 if (attachments != null)
                 {
                     Issue.Attachments = attachments.ToList();
-                    _uploading = false;
-                    StateHasChanged();
                 }
+
+                _uploading = false;
+                StateHasChanged();
             }
         }
     }
@@ -318,9 +321,10 @@ public class TargetedIssue : ComponentWithTranslations
             if (updatedAttachments != null)
             {
                 Issue.Attachments = updatedAttachments.ToList();
-                _deleting = (false, 0);
-                StateHasChanged();
             }
+
+            _deleting = (false, 0);
+            StateHasChanged();
         }
     }
 
@@ -469,6 +473,7 @@ public class TargetedIssue : ComponentWithTranslations
             IsNotSaved = false;
             StateHasChanged();
             var result = await Backend.UpdateDescription(IssueKey, Issue.DescriptionAsHtml);
+            if (result is null) return;
             Issue.DescriptionAsHtml = result.DescriptionAsHtml;
             StateHasChanged();
         }
@@ -605,14 +610,11 @@ public class TargetedIssue : ComponentWithTranslations
         builder.AddAttribute(74, "Typo", Typo.h5);
         builder.AddAttribute(75, "ChildContent", (RenderFragment)(text => text.AddContent(76, Translation["GENERAL.DESCRIPTION"])));
         builder.CloseComponent();
-        if (Issue!.DescriptionAsHtml != null)
-        {
-            builder.OpenComponent<MudElement>(77);
-            builder.AddAttribute(78, "HtmlTag", "div");
-            builder.AddAttribute(79, "Class", "mb-4 break-word ");
-            builder.AddAttribute(80, "ChildContent", (RenderFragment)RenderDescription);
-            builder.CloseComponent();
-        }
+        builder.OpenComponent<MudElement>(77);
+        builder.AddAttribute(78, "HtmlTag", "div");
+        builder.AddAttribute(79, "Class", "mb-4 break-word ");
+        builder.AddAttribute(80, "ChildContent", (RenderFragment)RenderDescription);
+        builder.CloseComponent();
 
         RenderAttachments(builder);
 
