@@ -39,8 +39,7 @@ public static class JwtParser
         // brackets and split on commas.
         string[]? parsedRoles = roles.ToString()?.Trim().TrimStart('[').TrimEnd(']').Split(',');
 
-        // With several roles each element is unquoted. A single role is added as given, so a
-        // one-element array keeps its quotes.
+        // Each role is unquoted, the single one of a one-element array too.
         if (parsedRoles?.Length > 1)
         {
             foreach (string parsedRole in parsedRoles)
@@ -50,7 +49,7 @@ public static class JwtParser
         }
         else if (parsedRoles is not null)
         {
-            claims.Add(new Claim(ClaimTypes.Role, parsedRoles[0]));
+            claims.Add(new Claim(ClaimTypes.Role, parsedRoles[0].Trim('"')));
         }
 
         keyValuePairs.Remove(ClaimTypes.Role);

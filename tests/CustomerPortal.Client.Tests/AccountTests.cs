@@ -61,6 +61,16 @@ public class AccountTests
 
         using (var portal = new Portal())
         {
+            await portal.SignIn("admin@kund.test", "Admin123!");
+            portal.LapseToken();
+            portal.Storage["refreshToken"] = "\"unknown\"";
+            var cut = portal.Render<CheckAuth>();
+            cut.WaitForAssertion(() => Assert.EndsWith("/Login", portal.Navigation.Uri), Patience);
+            Assert.Contains(portal.Http.Requests, r => r.Route == "GET Account/IsActive");
+        }
+
+        using (var portal = new Portal())
+        {
             portal.Storage["ProjectKey"] = "\"KUND\"";
             var cut = portal.Render<CheckAuth>();
             cut.WaitForAssertion(() => Assert.EndsWith("/Login", portal.Navigation.Uri), Patience);

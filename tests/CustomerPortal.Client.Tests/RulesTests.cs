@@ -27,6 +27,8 @@ public class RulesTests
         var several = JwtParser.ParseClaimsFromJwt(Token($"{{\"{ClaimTypes.Role}\":[\"Admin\",\"User\"],\"exp\":1}}")).ToList();
         Assert.Equal(new[] { "Admin", "User" }, several.Where(c => c.Type == ClaimTypes.Role).Select(c => c.Value));
         Assert.Equal("1", several.Single(c => c.Type == "exp").Value);
+        var one = JwtParser.ParseClaimsFromJwt(Token($"{{\"{ClaimTypes.Role}\":[\"Admin\"]}}"));
+        Assert.Equal("Admin", one.Single(c => c.Type == ClaimTypes.Role).Value);
 
         // "??>" and "???" encode to base64 with "+" and "/", which base64url writes as "-" and "_".
         var single = JwtParser.ParseClaimsFromJwt(Token($"{{\"{ClaimTypes.Role}\":\"SuperAdmin\",\"name\":\"??>???\"}}")).ToList();

@@ -174,9 +174,16 @@ public class BackendService : IBackendService
         else if (response.StatusCode == HttpStatusCode.Unauthorized)
         {
             // On 401 no message is shown; the body is read as T instead. This is how RefreshToken
-            // gets an AuthResponseDto back from a rejected refresh. A 401 body that is not JSON
-            // for T makes this call throw.
-            return (await response.Content.ReadFromJsonAsync<T>().ConfigureAwait(false))!;
+            // gets an AuthResponseDto back from a rejected refresh. A 401 body that is empty or
+            // not JSON for T gives the default value.
+            try
+            {
+                return (await response.Content.ReadFromJsonAsync<T>().ConfigureAwait(false))!;
+            }
+            catch (JsonException)
+            {
+                return default!;
+            }
         }
         else
         {
