@@ -145,8 +145,15 @@ public class AccountTests
         cut.Find("#submit_button").Click();
         cut.WaitForAssertion(() => Assert.EndsWith("/Kanban", portal.Navigation.Uri), Patience);
 
-        var again = await portal.Backend.RegisterUser(new() { Code = "invite-ivar", Type = "Invite", Email = "invited@kund.test", Password = "X", ConfirmPassword = "X" });
-        Assert.Null(again);
+        portal.Navigation.NavigateTo("/ResetPassword?code=invite-ivar&type=Invite&email=invited%40kund.test");
+        await Wait.Until(() => portal.Navigation.Uri.Contains("code="));
+        var used = portal.Render<ResetPassword>();
+        used.FindAll("input[type=password]")[0].Input("abcDEF1!");
+        used.FindAll("input[type=password]")[1].Input("abcDEF1!");
+        used.WaitForAssertion(() => used.Find("#submit_button").Click(), Patience);
+        used.WaitForAssertion(() => Assert.Contains("Något gick fel", used.Find(".text-error").TextContent), Patience);
+        Assert.DoesNotContain("Uppdaterar lösenord", used.Markup);
+        Assert.Contains("/ResetPassword", portal.Navigation.Uri);
     }
 
     [Fact]

@@ -150,6 +150,13 @@ public class AdminTests
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".alert")), Patience);
         Assert.EndsWith("/", portal.Navigation.Uri);
 
+        cut.Find(".mud-paper input").Input("");
+        portal.Navigation.NavigateTo("/Kanban");
+        cut.WaitForAssertion(() => cut.FindAll(".alert button").First(b => b.TextContent.Contains("Spara och fortsätt")).Click(), Patience);
+        cut.WaitForAssertion(() => Assert.Contains("Företaget behöver ett namn.", cut.Markup), Patience);
+        Assert.EndsWith("/", portal.Navigation.Uri);
+        cut.Find(".mud-paper input").Input("Kundföretaget Syd AB");
+
         save().Click();
         cut.WaitForAssertion(() => Assert.Contains("Företaget har sparats.", cut.Markup), Patience);
         Assert.Equal("Kundföretaget Syd AB", (await portal.Backend.GetCompany(2))!.Name);

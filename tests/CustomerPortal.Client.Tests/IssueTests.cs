@@ -1,3 +1,4 @@
+using System.Net;
 using Bunit;
 using CustomerPortal.Application.Shared.Dto.Account;
 using CustomerPortal.Application.Shared.Enum;
@@ -74,6 +75,18 @@ public class IssueTests
             Assert.Equal(2, column.ParentElement!.Children.ToList().IndexOf(column));
         }, Patience);
         cut.WaitForAssertion(() => Assert.Equal("10400", portal.Backend.GetIssue("KUND-2").Result!.Status!.Id), Patience);
+
+        int Column(string key)
+        {
+            var column = cut.FindAll(".board").First(b => b.TextContent.Contains(key));
+            return column.ParentElement!.Children.ToList().IndexOf(column);
+        }
+        var before = Column("KUND-3");
+        portal.Http.On("GET Issue/KUND-3/Transition/71", "Nej", HttpStatusCode.BadRequest);
+        cut.FindAll(".card").First(c => c.TextContent.Contains("KUND-3")).Click();
+        cut.WaitForAssertion(() => cut.Find(".d-flex > .status-button-ok").Click(), Patience);
+        cut.WaitForAssertion(() => Assert.Contains(portal.Http.Requests, r => r.Route == "GET Issue/KUND-3/Transition/71"), Patience);
+        cut.WaitForAssertion(() => Assert.Equal(before, Column("KUND-3")), Patience);
     }
 
     [Fact]

@@ -133,11 +133,12 @@ public partial class Kanban : ComponentWithTranslations
                 if (data is MovedTransitionDto transitionDto)
                 {
                     var issue = Issues?.FirstOrDefault(x => string.Equals(x.Key, issueKey, StringComparison.Ordinal));
+                    var previousStatusId = issue?.Status.Id;
                     if (issue != null)
                     {
                         // The card's status is changed in place before the backend call, so the
                         // card moves columns at once. On success the list is replaced by the
-                        // refetched project issues.
+                        // refetched project issues; a refused move puts the card back.
                         issue.Status.Id = transitionDto.StatusId;
                         UpdateGrouping(await localStorage.GetItemAsync<int>("Grouping"));
                         StateHasChanged();
@@ -147,6 +148,12 @@ public partial class Kanban : ComponentWithTranslations
                     if (response?.ReturnState == true)
                     {
                         Issues = await Backend.GetIssuesForProject(response.Result.Project.Key, Array.Empty<string>()).ConfigureAwait(false);
+                    }
+                    else if (issue != null)
+                    {
+                        issue.Status.Id = previousStatusId;
+                        UpdateGrouping(await localStorage.GetItemAsync<int>("Grouping"));
+                        StateHasChanged();
                     }
                 }
             }
@@ -224,6 +231,8 @@ public partial class Kanban : ComponentWithTranslations
     {
         Interceptor.DisposeEvent();
         IssueState.StateChanged -= IssueChanged;
+        StatusState.StateChanged -= StatusChanged;
+        VersionState.StateChanged -= VersionChanged;
         base.Dispose(disposing);
     }
 

@@ -172,6 +172,12 @@ public class NavMenu : ComponentWithTranslations
         base.OnAfterRender(firstRender);
     }
 
+    protected override void Dispose(bool disposing)
+    {
+        ProjectState.StateChanged -= ProjectChanged;
+        base.Dispose(disposing);
+    }
+
     /// <summary>
     /// A null CurrentProject is ignored, so Project keeps the last project that was set.
     /// </summary>

@@ -66,7 +66,7 @@ namespace CustomerPortal.Client.Pages.Admin.Company {
         /// its first entry and clear the unsaved flag. An empty or failed result leaves Company and
         /// IsNotSave unchanged, so the page still counts as unsaved.
         /// </summary>
-        private async void OnSubmit() {
+        private async Task OnSubmit() {
             ResponseResult<CompanyDto>? result = await Backend.UpdateCompanyInfo(Company!);
             
             if(result is { ReturnState: true }){
@@ -236,13 +236,13 @@ namespace CustomerPortal.Client.Pages.Admin.Company {
                 return;
             }
             
-            // Proceeds only when the dialog returns the boolean true. A null response leaves the
-            // displayed user list as it was.
+            // Proceeds only when the dialog returns the boolean true. A response without a list
+            // leaves the displayed user list as it was.
             if (result.Data is bool and true) {
                 
                 ResponseResult<UserDTO>? response = await Backend.RemoveUserFromCompany(Company.Id, user);
 
-                if(response is null) {
+                if(response?.ResultList is null) {
                     return;
                 }
                 
@@ -327,8 +327,8 @@ namespace CustomerPortal.Client.Pages.Admin.Company {
         /// <summary>
         /// Runs before every internal navigation while the admin view is shown. It only prompts
         /// when there are unsaved edits. Closing the dialog (Canceled) keeps the user on the page.
-        /// Confirming saves first. Choosing the cancel button lets navigation go ahead with the
-        /// edits discarded.
+        /// Confirming saves first, and navigation goes ahead only once the save succeeded. Choosing
+        /// the cancel button lets navigation go ahead with the edits discarded.
         /// </summary>
         private async Task BeforeLeaving(LocationChangingContext locationChangingContext){
             
@@ -348,9 +348,12 @@ namespace CustomerPortal.Client.Pages.Admin.Company {
                 }
 
                 if (result.Data is bool and true) {
-                    // OnSubmit is async void, so this call does not wait for the save to finish.
-                    // Navigation continues while the update request is still in flight.
-                    OnSubmit();
+                    // The save is awaited; a refused save keeps the user on the page with the
+                    // edits.
+                    await OnSubmit();
+                    if (IsNotSave) {
+                        locationChangingContext.PreventNavigation();
+                    }
                 }
             }
         }

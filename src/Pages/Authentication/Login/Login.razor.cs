@@ -219,6 +219,16 @@ namespace CustomerPortal.Client.Pages.Authentication.Login
         }
 
         /// <summary>
+        /// Releases the "form" subscription with the page, so the next page that subscribes "form"
+        /// gets its own.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            _ = KeyInterceptor.UnsubscribeAsync("form");
+            base.Dispose(disposing);
+        }
+
+        /// <summary>
         /// Shared by the submit button and the Enter key.
         /// </summary>
         private async Task HandleLogin()

@@ -211,6 +211,16 @@ public class Reset : ComponentWithTranslations
 
         await base.OnAfterRenderAsync(firstRender);
     }
+
+    /// <summary>
+    /// Releases the "form" subscription with the page, so the next page that subscribes "form"
+    /// gets its own.
+    /// </summary>
+    protected override void Dispose(bool disposing)
+    {
+        _ = KeyInterceptor.UnsubscribeAsync("form");
+        base.Dispose(disposing);
+    }
     
     private async Task ResetPassword(ResetDto reset)
     {

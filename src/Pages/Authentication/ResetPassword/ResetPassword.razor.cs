@@ -280,6 +280,16 @@ namespace CustomerPortal.Client.Pages.Authentication.ResetPassword;
             await base.OnAfterRenderAsync(firstRender);
         }
 
+        /// <summary>
+        /// Releases the "form" subscription with the page, so the next page that subscribes "form"
+        /// gets its own.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            _ = KeyInterceptor.UnsubscribeAsync("form");
+            base.Dispose(disposing);
+        }
+
         protected override void OnInitialized()
         {
             // ParseQueryString decodes the values. A missing parameter yields null, and that null
@@ -308,7 +318,8 @@ namespace CustomerPortal.Client.Pages.Authentication.ResetPassword;
             // Validate must run first. IsValid reflects the last validation, so checking it alone
             // could use stale state.
             FormRef?.Validate();
-            if (FormRef is { IsValid: true })
+            // A registration still running is not sent again.
+            if (FormRef is { IsValid: true } && !Loading)
             {
                 Loading = true;
                 // The query values are written just before sending, overwriting anything else the
@@ -335,11 +346,18 @@ namespace CustomerPortal.Client.Pages.Authentication.ResetPassword;
                                 // sent to the login page even though sign-in succeeded.
                                 var isActive = await Service.IsActive();
                                 NavigationManager.NavigateTo(isActive ? "Kanban" :"login");
+                                return;
                             }
                         }
                     }
                     
                 }
+
+                // Any other outcome ends the wait and says so under the form. The render is
+                // explicit because the KeyDown path is not a Blazor EventCallback.
+                Loading = false;
+                Error = (Translation["PHRASES.SOMETHING_WENT_WRONG"], true);
+                StateHasChanged();
             }
         }
 
