@@ -24,10 +24,10 @@ public class RefreshTokenService
     {
         var authState = await _authProvider.GetAuthenticationStateAsync().ConfigureAwait(false);
         // time to expire is retrieved from the auth state
-        var classExp = authState.User.FindFirst(c => c.Type.Equals("exp"))?.Value ?? "0";
+        var expClaim = authState.User.FindFirst(c => c.Type.Equals("exp"))?.Value ?? "0";
         // With no exp claim the value is 0, which is the Unix epoch. A refresh is then always
         // attempted. A non-numeric value throws here.
-        var exp = DateTimeOffset.FromUnixTimeSeconds(Convert.ToInt64(classExp));
+        var exp = DateTimeOffset.FromUnixTimeSeconds(Convert.ToInt64(expClaim));
         // actual utc piece of data
         var utcTimeNow = DateTimeOffset.UtcNow;
 

@@ -52,7 +52,7 @@ public class LanguageLoader : ILanguageLoader
             string response = await _httpClient.GetStringAsync($"Language/{currentCulture}/{LanguageApiRequestUri}?q={Guid.NewGuid():N}")
                 .ConfigureAwait(false);
             
-            string response2 = await _httpClient.GetStringAsync($"Language/{currentCulture}/language2.json?q={Guid.NewGuid():N}")
+            string translationResponse = await _httpClient.GetStringAsync($"Language/{currentCulture}/language2.json?q={Guid.NewGuid():N}")
                 .ConfigureAwait(false);
             
             // An explicit culture name overrides the stored one and is fetched again; the culture
@@ -63,7 +63,7 @@ public class LanguageLoader : ILanguageLoader
                     .GetStringAsync($"Language/{languageCultureName ?? currentCulture}/{LanguageApiRequestUri}?q={Guid.NewGuid():N}")
                     .ConfigureAwait(false);
                 
-                response2 = await _httpClient
+                translationResponse = await _httpClient
                     .GetStringAsync($"Language/{languageCultureName ?? currentCulture}/language2.json?q={Guid.NewGuid():N}")
                     .ConfigureAwait(false);
                 
@@ -77,26 +77,26 @@ public class LanguageLoader : ILanguageLoader
                 return await _localStorage.GetItemAsync<LanguageResources>(currentCulture).ConfigureAwait(false);
 
             // Translations come from language2.json; language.json only supplies the language key.
-            var lel = JsonConvert.DeserializeObject<TranslationDto>(response2);
+            var translation = JsonConvert.DeserializeObject<TranslationDto>(translationResponse);
 
-            if (lel is null || lel.TranslationJson is null)
+            if (translation is null || translation.TranslationJson is null)
             {
                 throw new Exception("Failed to deserialize");
             }
             string ourLang = GetBetween(response, "\"langkey\": \"", "\"");
             
-            var newResouce = new LanguageResources
+            var newResource = new LanguageResources
             {
                 Language = ourLang,
                 TranslationVersion = 550,
-                TranslationsJson = lel.TranslationJson.ToString(),
+                TranslationsJson = translation.TranslationJson.ToString(),
                 AvailableLanguages = new[] { "en", "sv" }
             };
 
 
             // The cache key is the langkey from the file, not the requested culture name.
-            await _localStorage.SetItemAsync(ourLang, newResouce).ConfigureAwait(false);
-            return newResouce;
+            await _localStorage.SetItemAsync(ourLang, newResource).ConfigureAwait(false);
+            return newResource;
         }
         catch (Exception)
         {

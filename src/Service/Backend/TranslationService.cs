@@ -1,11 +1,10 @@
 using CustomerPortal.Application.Shared.Dto.Translation;
 using CustomerPortal.Application.Shared.Language;
 using CustomerPortal.Client.Service.TranslationProvider;
-using ILocalizationService = CustomerPortal.Client.Service.TranslationProvider.ITranslationService;
 
 namespace CustomerPortal.Client.Service.Backend
 {
-    public class TranslationService : ITranslationProvider, ILocalizationService
+    public class TranslationService : ITranslationProvider, ITranslationService
     {
         private readonly ILanguageLoader _languageLoader;
         private IReadOnlyDictionary<string, string> _translations;
