@@ -103,7 +103,7 @@ public class InfiniteScrolling<T> : ComponentBase, IAsyncDisposable
     {
         builder.OpenComponent<MudBlazor.MudVirtualize<T>>(0);
         builder.AddAttribute(1, "Enabled", true);
-        builder.AddAttribute(2, "Items", (ICollection<T>)_items);
+        builder.AddAttribute(2, "Items", _items);
         builder.AddAttribute(3, "ChildContent", (RenderFragment<T>)(item => itemBuilder =>
         {
             if (ItemTemplate is null)

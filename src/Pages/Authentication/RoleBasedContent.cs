@@ -61,7 +61,7 @@ public class RoleBasedContent : ComponentBase
         {
             if (Customer != null)
             {
-                builder?.AddContent(2, Customer);
+                builder.AddContent(2, Customer);
             }
         }
     }

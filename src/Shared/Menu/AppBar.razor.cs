@@ -98,11 +98,11 @@ public partial class AppBar : ComponentWithTranslations
 
         return data ?? new List<ProjectDTO>();
     }
-    private async Task<IEnumerable<ProjectDTO>?> ProjectSearch(string state)
+    private async Task<IEnumerable<ProjectDTO>?> ProjectSearch(string search)
     {
         var data = await Backend.SearchAssignedProjects(new PagedProjectDto
         {
-            Search = state,
+            Search = search,
             SkipCount = 0,
             TakeCount = 200,
         });

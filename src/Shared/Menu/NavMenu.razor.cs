@@ -181,7 +181,7 @@ public class NavMenu : ComponentWithTranslations
     /// <summary>
     /// A null CurrentProject is ignored, so Project keeps the last project that was set.
     /// </summary>
-    private void ProjectChanged(object? c, EventArgs state)
+    private void ProjectChanged(object? sender, EventArgs args)
     {
         if (ProjectState.Value.CurrentProject != null)
         {

@@ -312,7 +312,7 @@ namespace CustomerPortal.Client.Components.Board.Imagecard
             if (modal.Canceled) return;
             // Deletion goes ahead only when the dialog returns a boxed true. Null data, false or a
             // non-bool result all end here without any effect.
-            if (modal.Data is bool && (bool)modal.Data)
+            if (modal.Data is true)
             {
                 // The flag is set locally so the spinner replaces the preview before the parent's
                 // delete starts, and stays up while it runs. A later parameter set from the parent

@@ -93,10 +93,10 @@ public partial class CompanyUsers : ComponentBase
             {
                 // Copies into a new list and reassigns Users so the parameter value is replaced
                 // rather than mutated.
-                List<UserDTO> _users = Users.ToList();
-                _users.RemoveAll(x => x.Id == user.Id);
+                List<UserDTO> users = Users.ToList();
+                users.RemoveAll(x => x.Id == user.Id);
 
-                Users = _users;
+                Users = users;
                 IsNotSave = true;
                 StateHasChanged();
             }

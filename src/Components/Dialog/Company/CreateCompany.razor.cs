@@ -37,7 +37,7 @@ public partial class CreateCompany : ComponentWithTranslations
     {
         RegisterCompany.Attachment = file;
 
-        AttachmentsDto _attachmentUpload = new AttachmentsDto
+        TempAttachment = new AttachmentsDto
         {
             FileName = file.Name,
             FileSize = file.Size,
@@ -46,7 +46,6 @@ public partial class CreateCompany : ComponentWithTranslations
             ShouldUpdate = true,
         };
 
-        TempAttachment = _attachmentUpload;
         StateHasChanged();
     }
 

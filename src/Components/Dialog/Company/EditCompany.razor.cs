@@ -179,17 +179,17 @@ public partial class EditCompany : ComponentWithTranslations
             
     }
 
-    private async Task<IEnumerable<ProjectDTO>> ProjectSearch(string state)
+    private async Task<IEnumerable<ProjectDTO>> ProjectSearch(string search)
     {
-        var project = await Backend.SearchFilteredProjects(new PagedProjectDto()
+        var projects = await Backend.SearchFilteredProjects(new PagedProjectDto()
         {
-            Search = state,
+            Search = search,
             SkipCount = 0,
             TakeCount = 200
         });
         // A null response becomes an empty sequence, so the autocomplete gets no suggestions
         // instead of null.
-        return project ?? Array.Empty<ProjectDTO>();
+        return projects ?? Array.Empty<ProjectDTO>();
     }
 
     private void AddProject(ProjectDTO project)

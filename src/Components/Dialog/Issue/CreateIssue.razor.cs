@@ -43,11 +43,9 @@ public partial class CreateIssue : ComponentWithTranslations
 
         if (Project != null)
         {
-            var issueTypes = await Backend.GetIssueTypes(Project.Id ?? "");
-            Types = issueTypes;
+            Types = await Backend.GetIssueTypes(Project.Id ?? "");
             
-            var grouping = await Backend.GroupingPossibilities(Project.Key ?? "");
-            Grouping = grouping;
+            Grouping = await Backend.GroupingPossibilities(Project.Key ?? "");
             
             // Preselects the priority named "Standard"; if none matches, Priority stays null and
             // the required select must be filled by hand.
@@ -79,49 +77,49 @@ public partial class CreateIssue : ComponentWithTranslations
         // validation.
         CreateIssueDto.Description = _descriptionRef?.ExportContent();
         
-        ResponseResult<IssuesDto>? test;
+        ResponseResult<IssuesDto>? result;
         try
         {
-            test = await Backend.CreateIssue(CreateIssueDto);
+            result = await Backend.CreateIssue(CreateIssueDto);
         }
         catch (HttpRequestException)
         {
-            test = null;
+            result = null;
         }
 
         // On failure the dialog stays open with the user's input intact.
-        if (test is null || !test.ReturnState)
+        if (result is null || !result.ReturnState)
         {
             Loading = false;
             StateHasChanged();
             return;
         }
 
-        if (test.Result?.Project != null)
+        if (result.Result?.Project != null)
         {
             // Refreshes the issue list for the created issue's project; skipped when the response
             // carries no project.
-            Dispatcher.Dispatch(new UpdateIssueAction(test.Result.Project.Key ?? ""));
+            Dispatcher.Dispatch(new UpdateIssueAction(result.Result.Project.Key ?? ""));
         }
         
         Loading = false;
         StateHasChanged();
         
-        MudDialog?.Close(DialogResult.Ok(test));
+        MudDialog?.Close(DialogResult.Ok(result));
     }
 
     private void OnCancel() => MudDialog?.Close();
 
     
-    private IEnumerable<string> CheckExpression(string pw)
+    private IEnumerable<string> CheckExpression(string estimate)
     {
-        if (string.IsNullOrWhiteSpace(pw))
+        if (string.IsNullOrWhiteSpace(estimate))
         {
             yield return "Uppskattning krävs";
             yield break;
         }
 
-        if (!System.Text.RegularExpressions.Regex.IsMatch(pw, @"^\d+(w|d|h|m)$"))
+        if (!System.Text.RegularExpressions.Regex.IsMatch(estimate, @"^\d+(w|d|h|m)$"))
             yield return "Ogiltigt format. Använd siffror som avslutas med 'w', 'd', 'h' eller 'm'.";
     }
     

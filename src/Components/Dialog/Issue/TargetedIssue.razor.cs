@@ -135,10 +135,8 @@ public class TargetedIssue : ComponentWithTranslations
                 return;
             }
 
-            var confirmValue = confirmResult.Data;
-            if (confirmValue is bool)
+            if (confirmResult.Data is bool result)
             {
-                bool result = (bool)confirmValue;
                 if (!result)
                 {
                     NavigationManager.NavigateTo("Kanban");
@@ -280,9 +278,9 @@ public class TargetedIssue : ComponentWithTranslations
         };
         var dialog = await Dialog.ShowAsync<BigImage>("", parameters, options);
         var result = await dialog.Result;
-        if (result.Data is List<AttachmentsDto> attatchments)
+        if (result.Data is List<AttachmentsDto> attachments)
         {
-            Issue.Attachments = attatchments;
+            Issue.Attachments = attachments;
             StateHasChanged();
         }
     }
@@ -408,10 +406,8 @@ public class TargetedIssue : ComponentWithTranslations
                 return;
             }
 
-            var confirmValue = confirmResult.Data;
-            if (confirmValue is bool)
+            if (confirmResult.Data is bool result)
             {
-                bool result = (bool)confirmValue;
                 if (result)
                 {
                     Issue.Comments.RemoveAll(x => x.Id == commentId);
@@ -455,7 +451,7 @@ public class TargetedIssue : ComponentWithTranslations
 
     public bool IsEdit { get; set; } = false;
 
-    private void HandleDoubleClick()
+    private void EditDescription()
     {
         IsEdit = true;
         StateHasChanged();
@@ -639,7 +635,7 @@ public class TargetedIssue : ComponentWithTranslations
             builder.OpenElement(81, "div");
             builder.AddAttribute(82, "tabindex", "0");
             builder.AddAttribute(83, "class", "p1-rem");
-            builder.AddAttribute(84, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleDoubleClick));
+            builder.AddAttribute(84, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, EditDescription));
             builder.AddAttribute(85, "style", "min-height: 50px; width: 100%");
             builder.OpenComponent<TinyEditor>(86);
             builder.AddAttribute(87, "Id", "tinyEditorDescription");
@@ -657,7 +653,7 @@ public class TargetedIssue : ComponentWithTranslations
         builder.OpenElement(107, "div");
         builder.AddAttribute(108, "tabindex", "0");
         builder.AddAttribute(109, "class", "hover-input break-word px-1rem");
-        builder.AddAttribute(110, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleDoubleClick));
+        builder.AddAttribute(110, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, EditDescription));
         builder.AddAttribute(111, "style", "min-height: 50px; width: 100%");
         builder.AddContent(112, new MarkupString(Issue!.DescriptionAsHtml));
         builder.CloseElement();

@@ -50,7 +50,6 @@ namespace CustomerPortal.Client.Pages.Admin.Company {
         /// </summary>
         private bool IsNotSave { get; set; }
 
-        // Methods
         protected override async Task OnInitializedAsync() {
             // Paired with DisposeEvent in Dispose so the interceptor subscription ends with the
             // page.
@@ -159,7 +158,7 @@ namespace CustomerPortal.Client.Pages.Admin.Company {
                     refreshedCompanies = refreshedCompanies.ToList();
 
                     if (refreshedCompanies.Count() == 1) {
-                        Company.Users = (refreshedCompanies.First()).Users;
+                        Company.Users = refreshedCompanies.First().Users;
                     }
                 }
                 

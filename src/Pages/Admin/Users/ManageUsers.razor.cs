@@ -62,9 +62,8 @@ public class ManageUsers : ComponentWithTranslations
             header.AddAttribute(9, "ChildContent", (RenderFragment)(text => text.AddContent(10, Translation["GENERAL.USERS"])));
             header.CloseComponent();
 
-            string placeholder = Translation["PLACEHOLDER.SEARCH_USER"];
             header.OpenComponent<CustomTextField<string>>(12);
-            header.AddAttribute(13, "Placeholder", placeholder);
+            header.AddAttribute(13, "Placeholder", Translation["PLACEHOLDER.SEARCH_USER"]);
             header.AddAttribute(14, "Class", "bg-white");
             // Immediate sends ValueChanged on each keystroke, so every keystroke reloads the
             // table.
@@ -158,10 +157,9 @@ public class ManageUsers : ComponentWithTranslations
             {
                 // The role name is upper-cased into a key such as TOOLBAR.ADMIN; with no role or
                 // role name the key is just "TOOLBAR.".
-                string roleText = Translation["TOOLBAR." + user.Role?.Name?.ToUpper()];
                 cell.OpenComponent<RolePill>(93);
-                cell.AddAttribute(94, "UserId", user.Role?.Id);
-                cell.AddAttribute(95, "Text", roleText);
+                cell.AddAttribute(94, "RoleId", user.Role?.Id);
+                cell.AddAttribute(95, "Text", Translation["TOOLBAR." + user.Role?.Name?.ToUpper()]);
                 cell.CloseComponent();
             }));
             row.CloseComponent();

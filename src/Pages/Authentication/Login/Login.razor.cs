@@ -75,7 +75,7 @@ namespace CustomerPortal.Client.Pages.Authentication.Login
             builder.AddAttribute(21, "Class", "mt-4");
             // The form root gets id "form", which the key interceptor connects to in
             // OnAfterRenderAsync. Renaming it breaks Enter-to-submit.
-            builder.AddAttribute(22, "Model", (object)_login);
+            builder.AddAttribute(22, "Model", _login);
             builder.AddAttribute(23, "ChildContent", new RenderFragment(RenderForm));
             builder.AddComponentReferenceCapture(98, form => FormRef = (MudForm)form);
             builder.CloseComponent();
@@ -99,7 +99,7 @@ namespace CustomerPortal.Client.Pages.Authentication.Login
             builder.AddAttribute(34, "AutoFocus", true);
             // The attribute is built on every render, so a change to EmailValidationMessage only
             // shows from the next render.
-            builder.AddAttribute(35, "Validation", (object)new EmailAddressAttribute { ErrorMessage = EmailValidationMessage });
+            builder.AddAttribute(35, "Validation", new EmailAddressAttribute { ErrorMessage = EmailValidationMessage });
             Expression<Func<string>> emailField = () => _login.Email;
             builder.AddAttribute(36, "For", emailField);
             builder.AddAttribute(37, "Value", _login.Email);
@@ -177,7 +177,7 @@ namespace CustomerPortal.Client.Pages.Authentication.Login
             builder.AddAttribute(86, "FullWidth", true);
             builder.AddAttribute(87, "Disabled", false);
             builder.AddAttribute(88, "Variant", Variant.Filled);
-            builder.AddAttribute(89, "OnClick", EventCallback.Factory.Create(this, new Func<Task>(HandleLogin)));
+            builder.AddAttribute(89, "OnClick", EventCallback.Factory.Create(this, HandleLogin));
             builder.AddAttribute(90, "Color", Color.Primary);
             builder.AddAttribute(91, "Text", "BUTTON.SIGN_IN");
             builder.CloseComponent();

@@ -32,7 +32,7 @@ namespace CustomerPortal.Client.Pages.Authentication.ResetPassword;
         [Inject] private NavigationManager NavigationManager { get; set; }
         [Inject] private IBackendService Service { get; set; }
         private MudForm FormRef { get; set; }
-        private CustomTextField<string> PwField1 { get; set; }
+        private CustomTextField<string> PasswordRef { get; set; }
         private CustomTextField<string> ConfirmPasswordRef { get; set; }
         private bool Loading { get; set; } = false;
         private bool IsError { get; set; } = false;
@@ -84,7 +84,7 @@ namespace CustomerPortal.Client.Pages.Authentication.ResetPassword;
             builder.AddMarkupContent(19, "\n            ");
             builder.OpenComponent<MudForm>(20);
             builder.AddAttribute(21, "id", "form");
-            builder.AddAttribute(22, "Model", (object)_registerUser);
+            builder.AddAttribute(22, "Model", _registerUser);
             builder.AddAttribute(23, "Class", "mt-4");
             builder.AddAttribute(24, "ChildContent", (RenderFragment)BuildForm);
             // The reference is only set after the first render. Until then HandleRegistration's
@@ -142,7 +142,7 @@ namespace CustomerPortal.Client.Pages.Authentication.ResetPassword;
             builder.AddAttribute(50, "Placeholder", Translation["PLACEHOLDER.ENTER_PASSWORD"]);
             builder.AddAttribute(51, "InputType", InputType.Password);
             builder.AddAttribute(52, "Required", true);
-            builder.AddComponentReferenceCapture(53, value => PwField1 = (CustomTextField<string>)value);
+            builder.AddComponentReferenceCapture(53, value => PasswordRef = (CustomTextField<string>)value);
             builder.CloseComponent();
             builder.AddMarkupContent(54, "\n                        ");
             builder.OpenElement(55, "div");
@@ -218,7 +218,7 @@ namespace CustomerPortal.Client.Pages.Authentication.ResetPassword;
             builder.AddAttribute(98, "Required", true);
             // This runs the match check against the first field's current value. Before that
             // field's reference exists, the literal "null" is compared instead.
-            builder.AddAttribute(99, "Validation", new Func<string, string>(x => RegisterExtension.PasswordMatch(PwField1?.Value ?? "null", x)));
+            builder.AddAttribute(99, "Validation", new Func<string, string>(x => RegisterExtension.PasswordMatch(PasswordRef?.Value ?? "null", x)));
             builder.AddAttribute(100, "RequiredError", "Lösenordet matchar inte");
             builder.AddAttribute(101, "Placeholder", Translation["PLACEHOLDER.ENTER_PASSWORD"]);
             builder.AddAttribute(102, "InputType", InputType.Password);
@@ -328,19 +328,19 @@ namespace CustomerPortal.Client.Pages.Authentication.ResetPassword;
                 _registerUser.Email = Email;
                 _registerUser.Type = Type;
                 
-                var returnRes = await Service.RegisterUser(_registerUser);
-                if (returnRes != null)
+                var registerResult = await Service.RegisterUser(_registerUser);
+                if (registerResult != null)
                 {
                     // Sign-in is attempted only after a successful registration and when both
                     // email and password are known. Otherwise the page stays open with no
                     // navigation.
-                    if (returnRes.ReturnState && Email != null && _registerUser.Password != null)
+                    if (registerResult.ReturnState && Email != null && _registerUser.Password != null)
                     {
-                        var logInRes = await Service.Login(new LoginModelDTO()
+                        var loginResult = await Service.Login(new LoginModelDTO()
                             {Email = Email, Password = _registerUser.Password});
-                        if (logInRes != null)
+                        if (loginResult != null)
                         {
-                            if (logInRes.ReturnState)
+                            if (loginResult.ReturnState)
                             {
                                 // An active account goes to the task board. Otherwise the user is
                                 // sent to the login page even though sign-in succeeded.
@@ -400,7 +400,7 @@ namespace CustomerPortal.Client.Pages.Authentication.ResetPassword;
             _registerUser.ConfirmPassword = pw;
             // This is an exact, case-sensitive comparison with the first field's current value.
             // For example, "Abc1!" against "abc1!" leaves the button disabled.
-            if (pw == PwField1?.Value)
+            if (pw == PasswordRef?.Value)
             {
                 IsSuccess = true;
             }
